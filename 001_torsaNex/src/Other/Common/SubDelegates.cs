@@ -1,0 +1,10 @@
+namespace torsaNex.SystemLibrary
+{
+    public enum ENeonLights
+    {
+        Left = 0,
+        Right,
+        Front,
+        Back
+    }
+}

@@ -1,0 +1,33 @@
+using Rage;
+using System.Windows.Forms;
+using LSPD_First_Response.Mod.API;
+using LSPD_First_Response.Mod.Callouts;
+using LSPD_First_Response.Mod.API.Events;
+using torsaNex.SystemLibrary;
+
+[assembly: Rage.Attributes.Plugin("torsaNex", Description = "Custom Callout Management", Author = "QualeTix")]
+
+namespace torsaNex
+{ 
+    public class EntryPoint
+    {
+        public static void Main()
+        {
+            GameFiber.Wait(2500);
+        }
+    }
+
+    //Not initialised yet
+    internal static class dlSystemHandler
+    {
+        internal static void Initialise()
+        {
+            GameFiber.StartNew(delegate
+            {
+
+            });
+
+            dlSystem.Initialise();
+        }
+    }
+}
