@@ -47,6 +47,9 @@ namespace torsaNex
 
         public static bool IsRunningCallout = false;
 
+        // SendErrorMsg's types
+        public enum dlErrorTypes { ForceClosed = 1, General = 2, Entities = 3, Location = 4 }
+
         private static float WalkSpeed = MathHelper.ConvertMilesPerHourToMetersPerSecond(1.7f);
         private static float RunSpeed = MathHelper.ConvertMilesPerHourToMetersPerSecond(6.5f);
         private static Blip[] blips;
@@ -1452,6 +1455,7 @@ namespace torsaNex
         internal static void Initialise()
         {
             CreateInteractionMenu();
+            CreateEndCallDisplay();
 
             GameFiber.StartNew(delegate
             {

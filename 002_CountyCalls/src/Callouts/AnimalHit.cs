@@ -1,4 +1,5 @@
 using CountyCalls.CommonVars;
+using torsaNex;
 using torsaNex.SystemLibrary;
 using LSPD_First_Response.Mod.API;
 using LSPD_First_Response.Mod.Callouts;
@@ -34,7 +35,7 @@ namespace CountyCalls.Callouts
 
         public override bool OnBeforeCalloutDisplayed()
         {
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CC_AnimalHit;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CCAnimalHit;
             dlSystem.PreppingCall = true;
             int i = 0;
 
@@ -42,7 +43,7 @@ namespace CountyCalls.Callouts
             while (true)
             {
                 localtmpSpawn = World.GetNextPositionOnStreet(Game.LocalPlayer.Character.Position.Around(ConfigManager.MinCallDistance, ConfigManager.MaxCallDistance));
-                localtmpSpawn.GetClosestVehicleSpawnPoint(ref localSpecificSpawn);
+                localtmpSpawn.GetClosestVehicleSpawnPoint(out localSpecificSpawn);
 
                 localAngle = localSpecificSpawn.Heading;
                 localSpawn = localSpecificSpawn.Position;
@@ -63,7 +64,7 @@ namespace CountyCalls.Callouts
                     dlSystem.SendErrorMsg(4);
                     int errline = new StackFrame(0).GetFileLineNumber();
                     string message = string.Format("Could not find a valid spawn point for Animal Hit callout");
-                    SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CC, message, errline);
+                    SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
                     PlayerEndingCall = true;
                     return false;
                 }
@@ -71,7 +72,7 @@ namespace CountyCalls.Callouts
 
             SharedVars.dlSuspect1 = SharedFuncs.CreateSuspectPed(localSpawn, 0f, 3);
 
-            localVeh = SharedFuncs.CreateVehicle(localSpawn, localAngle, SharedVars.CarTypes.car);
+            localVeh = SharedFuncs.CreateVehicle(localSpawn, localAngle, SharedVars.CarTypes.Normal);
             localVeh.EngineHealth = 380f;
 
             localNextSpawn = localVeh.GetOffsetPositionFront(2.5f);
@@ -82,7 +83,7 @@ namespace CountyCalls.Callouts
                 dlSystem.SendErrorMsg(3);
                 int errline = new StackFrame(0).GetFileLineNumber();
                 string message = string.Format("Could not verify existence of a common entity");
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CC, message, errline);
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
                 return false;
             }
             else
@@ -99,14 +100,14 @@ namespace CountyCalls.Callouts
 
                 Functions.PlayScannerAudioUsingPosition("DISPATCH_INTRO_02 WE_HAVE CRIME_CIVILIAN_NEEDING_ASSISTANCE_02 IN_OR_ON_POSITION OUTRO_03", localSpawn);
 
-                SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CC, "Stage Log - Called OnBeforeCalloutDisplayed - Success");
+                SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CountyCallouts, "Stage Log - Called OnBeforeCalloutDisplayed - Success");
                 return base.OnBeforeCalloutDisplayed();
             }
         }
 
         public override bool OnCalloutAccepted()
         {
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CC_AnimalHit;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CCAnimalHit;
 
             SharedVars.dlBlip_Sus1 = SharedVars.dlSuspect1.AttachBlip();
             SharedVars.dlBlip_Sus1.IsFriendly = true;
@@ -115,7 +116,7 @@ namespace CountyCalls.Callouts
             SharedFuncs.SetPedAsSuspect(SharedVars.dlSuspect1);
             dlSystem.SendDispatchMessage("Respond Code 2 and locate the incident.");
 
-            SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CC, "Stage Log - Called OnCalloutAccepted - Success");
+            SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CountyCallouts, "Stage Log - Called OnCalloutAccepted - Success");
             return base.OnCalloutAccepted();
         }
 
@@ -143,7 +144,7 @@ namespace CountyCalls.Callouts
                 SharedVars.dlBlip_Sus1.Delete();
             }
 
-            SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CC, "Stage Log - Called OnCalloutNotAccepted - Success");
+            SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CountyCallouts, "Stage Log - Called OnCalloutNotAccepted - Success");
         }
 
         public override void Process()
@@ -164,7 +165,7 @@ namespace CountyCalls.Callouts
                 {
                     SharedFuncs.EndCallAnim();
                     PlayerEndingCall = true;
-                    SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CC, "Stage Log - Player called for end of call");
+                    SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CountyCallouts, "Stage Log - Player called for end of call");
                     SharedFuncs.ResetAllCallRelatedGlobalVars();
                     End();
                 }
@@ -205,10 +206,10 @@ namespace CountyCalls.Callouts
             {
                 int errline = new StackFrame(0).GetFileLineNumber();
                 string message = string.Format("Call force closed without being commanded during Animal Hit");
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CC, message, errline);
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
             }
 
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.none;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
             SharedFuncs.ResetAllCallRelatedGlobalVars();
 

@@ -45,7 +45,7 @@ namespace CountyCalls.Callouts
         public override bool OnBeforeCalloutDisplayed()
         {
             // Set Stuff
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.MethLab;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CCMethLab;
             dlSystem.PreppingCall = true;
             Random rnd = new Random();
 
@@ -61,10 +61,10 @@ namespace CountyCalls.Callouts
             // If we have no valid points to call this, exit stage left immediately
             if (ValidMethLabLocations.Count == 0)
             {
-                dlSystem.SendErrorMsg(dlSystem.dlErrors.SpawnFailure);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
                 int thisLineNumber = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String warnMessage = "Could not find a valid spawn point for Meth Lab Explosion (A)";
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCalls, warnMessage, thisLineNumber);
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, warnMessage, thisLineNumber);
                 PlayerEndingCall = true;
                 return false;
             }
@@ -79,10 +79,10 @@ namespace CountyCalls.Callouts
             // If we can not set the selected location, exit stage left
             if (MLabLocation < 1)
             {
-                dlSystem.SendErrorMsg(dlSystem.dlErrors.SpawnFailure);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
                 int thisLineNumber = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String warnMessage = "Could not find a valid spawn point for Meth Lab Explosion (B)";
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCalls, warnMessage, thisLineNumber);
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, warnMessage, thisLineNumber);
                 PlayerEndingCall = true;
                 return false;
             }
@@ -317,7 +317,7 @@ namespace CountyCalls.Callouts
         public override bool OnCalloutAccepted()
         {
             // Set Stuff
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.MethLab;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CCMethLab;
 
             // Create Suspect
             SharedVars.dlSuspect1 = CreateSuspectPed(MLabSpawn.Around2D(10f), 0f, 8);
@@ -440,16 +440,17 @@ namespace CountyCalls.Callouts
             {
                 int thisLineNumber = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String logMessage = "Call force closed without being commanded during Meth Lab Explosion";
-                torsaNexLogError(SoldeToPlugins.CountyCalls, logMessage, thisLineNumber);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, logMessage, thisLineNumber);
             }
 
             // Clean up
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.None;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
             SharedFuncs.ResetAllCallRelatedGlobalVars();
             IsInPursuit = false;
             IsOnScene = false;
             dlSystem.SendCode4();
+            base.End();
         }
     }
 }

@@ -47,6 +47,8 @@ namespace CountyCallouts
 
             CustomizationManager.Initialise();
 
+            torsaNex.dlSystemHandler.Initialise();
+
             CommonVariables.DomesticSpawn = XMLdata.LoadDomesticSpawnsFromXMLFile();
             CommonVariables.DisputeSpawnsWithHeadings = XMLdata.LoadDisputeSpawnsFromXMLFile();
             CommonVariables.UnstableSpawnsWithHeadings = XMLdata.LoadUnstableSpawnsFromXMLFile();

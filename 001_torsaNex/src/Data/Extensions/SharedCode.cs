@@ -10,11 +10,10 @@ using Rage;
 using Rage.Native;
 using RAGENativeUI;
 using RAGENativeUI.Elements;
-using LSPD_First_Response.Mod.Menus;
 
 namespace torsaNex.SystemLibrary
 {
-    public class SharedFuncs
+    public static class SharedFuncs
     {
         private const int RADIO_ANIMATION_DURATION_MS = 3500; // 3.5 seconds for end call radio animation
 
@@ -97,7 +96,7 @@ namespace torsaNex.SystemLibrary
         {
         }
 
-        public static void ApplyRandomDisputeAnimation(Ped person)
+        public static void ApplyRandomDisputeAnimation(this Ped person)
         {
             //CreateAnimationList
             Dictionary<string, string[]> animations = new Dictionary<string, string[]>()
@@ -124,7 +123,7 @@ namespace torsaNex.SystemLibrary
             person.Tasks.PlayAnimation(dictionary, clip, 3.0f, AnimationFlags.Loop | AnimationFlags.SecondaryTask | CancelableAnimationFlag);
         }
 
-        public static void ApplyRandomChatAnimation(Ped person)
+        public static void ApplyRandomChatAnimation(this Ped person)
         {
             int num = SharedVars.rnd.Next(1, 6);
             string anim = "anim@heists@ornate_bank@chat_manager";
@@ -667,7 +666,7 @@ namespace torsaNex.SystemLibrary
             person.Dismiss();
         }
 
-        public static bool IsPedDrunk(Ped ped)
+        public static bool IsPedDrunk(this Ped ped)
         {
             PedExtensions.Mental ps;
             ped.GetMentalState(out ps);
@@ -701,13 +700,13 @@ namespace torsaNex.SystemLibrary
             return false;
         }
 
-        public static bool IsPedCallSuspect(Ped ped)
+        public static bool IsPedCallSuspect(this Ped ped)
         {
             if (ped.GetPedType() == PedExtensions.PedType.CalloutSuspect) { return true; }
             return false;
         }
 
-        public static bool IsPedCallWitness(Ped ped)
+        public static bool IsPedCallWitness(this Ped ped)
         {
             if (ped.GetPedType() == PedExtensions.PedType.CalloutWitness) { return true; }
             return false;
@@ -720,7 +719,7 @@ namespace torsaNex.SystemLibrary
             return false;
         }
 
-        public static bool IsPedCalloutBackup(Ped ped)
+        public static bool IsPedCalloutBackup(this Ped ped)
         {
             if (ped.GetPedType() == PedExtensions.PedType.CalloutBackup) { return true; }
             return false;
@@ -778,7 +777,7 @@ namespace torsaNex.SystemLibrary
             return (randomValue <= ConfigManager.CommonOutcomeOdds) ? ScenarioType.Common : ScenarioType.Rare;
         }
 
-        public static void FacePlayer(Ped character)
+        public static void FacePlayer(this Ped character)
         {
             if (character.Exists())
             {

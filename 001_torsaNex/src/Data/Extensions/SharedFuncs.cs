@@ -5,7 +5,6 @@ using Rage;
 using Rage.Native;
 using RAGENativeUI;
 using RAGENativeUI.Elements;
-using LSPD_First_Response.Mod.Menus;
 
 namespace torsaNex.SystemLibrary
 {

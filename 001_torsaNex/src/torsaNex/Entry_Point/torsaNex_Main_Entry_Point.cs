@@ -2,7 +2,6 @@ using Rage;
 using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
 using LSPD_First_Response.Mod.Callouts;
-using LSPD_First_Response.Mod.API.Events;
 using torsaNex.SystemLibrary;
 
 [assembly: Rage.Attributes.Plugin("torsaNex", Description = "Custom Callout Management", Author = "QualeTix")]

@@ -4,6 +4,7 @@ namespace CountyCalls.Callouts
     using System.Collections.Generic;
     using System.Drawing;
 
+    using torsaNex;
     using torsaNex.SystemLibrary;
 
     using LSPD_First_Response.Mod.API;
@@ -99,7 +100,7 @@ namespace CountyCalls.Callouts
             if (!foundSpawn)
             {
                 dlSystem.SendErrorMsg(4);
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCalls, "Could not find a valid spawn point for Illegal Offroading", (int)new System.Diagnostics.StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Illegal Offroading", (int)new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
 
@@ -118,7 +119,7 @@ namespace CountyCalls.Callouts
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists())
             {
                 dlSystem.SendErrorMsg(3);
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCalls, "Could not verify existence of a common entity", (int)new System.Diagnostics.StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", (int)new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
 
@@ -308,7 +309,7 @@ namespace CountyCalls.Callouts
 
         public override void End()
         {
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.None;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
             GameFiber.Wait(2500);
             SharedFuncs.ResetAllCallRelatedGlobalVars();
@@ -316,6 +317,7 @@ namespace CountyCalls.Callouts
             {
                 this.localVeh.Dismiss();
             }
+            base.End();
         }
 
         private class ModelWithName

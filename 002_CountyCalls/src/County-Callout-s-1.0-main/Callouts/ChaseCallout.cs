@@ -46,12 +46,12 @@ namespace CountyCalls.Callouts
                 dlSystem.SendErrorMsg(4);
                 int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string strMessage = "Could not find a valid spawn point for Stolen Sheriff callout";
-                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogWarn(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.Calls, strMessage, currentLine);
+                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogWarn(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
                 PlayerEndingCall = true;
                 return false;
             }
 
-            localVeh = torsaNex.SystemLibrary.SharedFuncs.CreatePoliceCar(localNextSpawn, SharedFuncs.LEOTypes.Sheriff);
+            localVeh = torsaNex.SystemLibrary.SharedFuncs.CreatePoliceCar(localNextSpawn, SharedFuncs.LEOTypes.LSSD);
             localVeh.Heading = localAngle;
             SharedVars.dlSuspect1 = torsaNex.SystemLibrary.SharedFuncs.CreateSuspectPed(localNextSpawn, 0f);
             SharedVars.dlSuspect1.WarpIntoVehicle(localVeh, -1);
@@ -61,7 +61,7 @@ namespace CountyCalls.Callouts
                 dlSystem.SendErrorMsg(3);
                 int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string strMessage = "Could not verify existence of a common entity";
-                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.Calls, strMessage, currentLine);
+                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
                 return false;
             }
 
@@ -141,15 +141,16 @@ namespace CountyCalls.Callouts
                 dlSystem.SendErrorMsg(1);
                 int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string strMessage = "Call force closed without being commanded during Stolen Sheriff";
-                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.Calls, strMessage, currentLine);
+                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
             }
 
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.None;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
             SharedFuncs.ResetAllCallRelatedGlobalVars();
 
             if (localVeh.Exists()) { localVeh.Dismiss(); }
             dlSystem.SendCode4();
+            base.End();
         }
     }
 }

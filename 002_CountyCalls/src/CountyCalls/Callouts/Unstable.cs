@@ -6,15 +6,13 @@ namespace CountyCalls.Callouts
     using LSPD_First_Response.Mod.API;
     using LSPD_First_Response.Mod.Callouts;
     using LSPD_First_Response.Engine.Scripting.Entities;
+    using torsaNex;
     using torsaNex.SystemLibrary;
     using static torsaNex.SystemLibrary.SharedFuncs;
     using static torsaNex.SystemLibrary.ExtensionMethods;
-    using static torsaNex.SystemLibrary.WorldFuncs;
     using static torsaNex.SystemLibrary.ConfigManager;
     using static torsaNex.SystemLibrary.SharedVars;
     using static torsaNex.dlSystem;
-    using static torsaNex.PluginVars;
-    using static torsaNex.PluginInitFunc;
     using torsaNex.SystemLibrary;
     using static torsaNex.SystemLibrary.SharedVars.dlCallouts;
     using static CountyCalls.CommonVars.CommonVariables;
@@ -41,7 +39,7 @@ namespace CountyCalls.Callouts
 
         public override bool OnBeforeCalloutDisplayed()
         {
-            CurrentdlCalloutRunning = SharedVars.dlCallouts.Unstable;
+            CurrentdlCalloutRunning = SharedVars.dlCallouts.CCUnstable;
             PreppingCall = true;
             Random rnd = new Random();
             
@@ -58,7 +56,7 @@ namespace CountyCalls.Callouts
                 SendErrorMsg(4);
                 int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string errormsg = "Could not find a valid spawn point for Unstable Subject";
-                torsaNexLogWarn(SoldeToPlugins.Callouts, errormsg, ln);
+                torsaNexLogWarn(SoldeToPlugins.CountyCallouts, errormsg, ln);
                 PlayerEndingCall = true;
                 return false;    
             }
@@ -74,7 +72,7 @@ namespace CountyCalls.Callouts
                 SendErrorMsg(3);
                 int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string errormsg = "Could not verify existence of a common entity";
-                torsaNexLogError(SoldeToPlugins.Callouts, errormsg, ln);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, errormsg, ln);
                 return false;
             }
                 
@@ -89,7 +87,7 @@ namespace CountyCalls.Callouts
 
         public override bool OnCalloutAccepted()
         {
-            CurrentdlCalloutRunning = SharedVars.dlCallouts.Unstable;
+            CurrentdlCalloutRunning = SharedVars.dlCallouts.CCUnstable;
             dlBlip_Sus1 = dlSuspect1.AttachBlip();
             dlBlip_Sus1.IsFriendly = true;
             dlBlip_Sus1.Color = Color.Red;
@@ -141,13 +139,13 @@ namespace CountyCalls.Callouts
                 if (scenario == 1)
                 {
                     dlSuspect1.SetShouldFacePlayer(true);
-                    dlSuspect1.SetMentalState(PedExtensions.Mental.Okay);
-                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.Mental);
+                    dlSuspect1.SetMentalState(PedExtensions.Mental.Sober);
+                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                     rnd.Next(1, 3);
                 }//No threat unstable, has narcs in their pocket
                 else if (scenario == 2)
                 {
-                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.Mental);
+                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                     Functions.AddPedContraband(dlSuspect1, ContrabandType.Narcotics, "White powder in a baggie");
                 }//Angry unstable, has a shotgun
                 else if (scenario == 3)
@@ -176,7 +174,7 @@ namespace CountyCalls.Callouts
                 {
                     dlSuspect1.SetShouldFacePlayer(true);
                     
-                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.Mental);
+                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                     switch (rnd.Next(1,3))
                     {
                         case 1:
@@ -191,7 +189,7 @@ namespace CountyCalls.Callouts
                 {
                     dlSuspect1.SetShouldFacePlayer(true);
                     
-                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.Mental);
+                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                     switch (rnd.Next(1,3))
                     {
                         case 1:
@@ -206,7 +204,7 @@ namespace CountyCalls.Callouts
                 {
                     dlSuspect1.SetShouldFacePlayer(true);
                     
-                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.Mental);
+                    dlSuspect1.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                     switch (rnd.Next(1,3))
                     {
                         case 1:
@@ -224,14 +222,14 @@ namespace CountyCalls.Callouts
                 if (scenario == 1)
                 {
                     Game.DisplayHelp("~y~Approach the ~r~unstable individual ~y~and handle the situation.");
-                    FacePlayer(dlSuspect1);
+                    dlSuspect1.FacePlayer();
                     GameFiber.Wait(1500);
                     dlSuspect1.Tasks.Clear();
                 }
                 else if (scenario == 2)
                 {
                     Game.DisplayHelp("~y~Approach the ~r~unstable individual ~y~and handle the situation.");
-                    FacePlayer(dlSuspect1);
+                    dlSuspect1.FacePlayer();
                 }
                 else if (scenario == 3)
                 {
@@ -262,13 +260,13 @@ namespace CountyCalls.Callouts
                 else if (scenario == 5)
                 {
                     Game.DisplayHelp("~y~Approach the ~r~unstable individual ~y~and handle the situation.");
-                    FacePlayer(dlSuspect1);
+                    dlSuspect1.FacePlayer();
                     WillStab = true;
                 }
                 else if (scenario == 6)
                 {
                     Game.DisplayHelp("~y~Approach the ~r~unstable individual ~y~and handle the situation.");
-                    FacePlayer(dlSuspect1);
+                    dlSuspect1.FacePlayer();
                 }
                 IsOnScene = true;
             }
@@ -278,7 +276,7 @@ namespace CountyCalls.Callouts
                 {
                     DisplayKeyAlert(2);
                     CanEndCall = true;
-                    FacePlayer(dlSuspect1);
+                    dlSuspect1.FacePlayer();
                     dlSuspect1.PlayAmbientSpeech("GENERIC_SHOCKED_MED");
                 }
                 else if (scenario == 2)
@@ -345,12 +343,12 @@ namespace CountyCalls.Callouts
             {
                 int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string errormsg = "Call force closed without being commanded during Unstable Subject";
-                torsaNexLogError(SoldeToPlugins.Callouts, errormsg, ln);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, errormsg, ln);
             }
             ResetAllCallRelatedGlobalVars();
             Game.LogTrivial("DONE Resetting all the global vars. Delay 2.5 secs...");
             GameFiber.Wait(2500);
-            CurrentdlCalloutRunning = SharedVars.dlCallouts.None;
+            CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
             scenario = -1;
             WillStab = false;
@@ -380,7 +378,7 @@ namespace CountyCalls.Callouts
         public void SetUnstableScenario()
         {
             var rnd = new Random();
-            if(GetScenarioType() == ScenarioType.Day)
+            if(GetScenarioType() == ScenarioType.Common)
             {
                 int i = rnd.Next(1, 7);
                 if (i > 0 && i <= 2)

@@ -38,7 +38,7 @@ namespace CountyCalls.Callouts
 
         public override bool OnBeforeCalloutDisplayed()
         {
-            CurrentdlCalloutRunning = dlCallouts.dlPublicDispute;
+            CurrentdlCalloutRunning = dlCallouts.CCDispute;
             PreppingCall = true;
             Random Rnd = new Random();
             foreach (var spawn in DisputeSpawnsWithHeadings)
@@ -53,7 +53,7 @@ namespace CountyCalls.Callouts
                 SendErrorMsg(4);
                 int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String mssg = "Could not find a valid spawn point for Public Dispute";
-                torsaNexLogWarn(SoldeToPlugins.dlSystem, mssg, line1);
+                torsaNexLogWarn(SoldeToPlugins.CountyCallouts, mssg, line1);
                 PlayerEndingCall = true;
                 return false;
             }
@@ -67,7 +67,7 @@ namespace CountyCalls.Callouts
                 SendErrorMsg(3);
                 int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String mssg = "Could not verify existence of a common entity";
-                torsaNexLogError(SoldeToPlugins.dlSystem, mssg, line1);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, mssg, line1);
                 return false;
             }
             ShowCalloutAreaBlipBeforeAccepting(localSpawn1, 30f);
@@ -92,7 +92,7 @@ namespace CountyCalls.Callouts
 
         public override bool OnCalloutAccepted()
         {
-            CurrentdlCalloutRunning = dlCallouts.dlPublicDispute;
+            CurrentdlCalloutRunning = dlCallouts.CCDispute;
             dlBlip_Sus1 = dlSuspect1.AttachBlip();
             dlBlip_Sus1.IsFriendly = true;
             dlBlip_Sus1.Color = System.Drawing.Color.Red;
@@ -371,9 +371,9 @@ namespace CountyCalls.Callouts
 			{
 				int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
 				String mssg = "Call force closed without being commanded during Public Dispute";
-				torsaNexLogError(SoldeToPlugins.dlSystem, mssg, line1);
+				torsaNexLogError(SoldeToPlugins.CountyCallouts, mssg, line1);
 			}
-			CurrentdlCalloutRunning = dlCallouts.None;
+			CurrentdlCalloutRunning = dlCallouts.NONE;
 			IsRunningCallout = false;
 			scenario = -1;
 			IsOnScene = false;
@@ -399,7 +399,7 @@ namespace CountyCalls.Callouts
         {
             Random Rnd = new Random();
             //Drunk
-            if (GetScenarioType() == ScenarioType.Drunk)
+            if (GetScenarioType() == ScenarioType.Rare)
             {
                 int cRnd1 = Rnd.Next(1, 7);
                 if ((cRnd1 > 0) && (cRnd1 <= 2))

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
-using LSPD_First_Response.Mod.API.Events;
 using LSPD_First_Response.Mod.Callouts;
 using Rage;
 using torsaNex;
@@ -62,7 +61,7 @@ namespace CountyCalls.Callouts
 
         public override bool OnBeforeCalloutDisplayed()
         {
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.DMST_Dispute;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CCDomestic;
             dlSystem.PreppingCall = true;
             dlSystem.DidCallCrash = false;
             PlayerEndingCall = false;
@@ -79,7 +78,7 @@ namespace CountyCalls.Callouts
             if (ValidDomesticSpawns.Count == 0)
             {
                 dlSystem.SendErrorMsg(4);
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.dlSystem, "Could not find a valid spawn point for Domestic Dispute", new StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Domestic Dispute", new StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -93,7 +92,7 @@ namespace CountyCalls.Callouts
             SharedFuncs.ClearAreaOfPeds(new Vector3(260.637f, -999.912f, -99.0086f), 75f);
             SharedFuncs.ClearAreaOfPeds(new Vector3(347.832f, -1008.25f, -99.1963f), 75f);
 
-            SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.dlSystem, "Attempting to find and load selected interior ID");
+            SharedFuncs.torsaNexLog(SharedFuncs.SoldeToPlugins.CountyCallouts, "Attempting to find and load selected interior ID");
             if (SelectedInterior == 1)
             {
                 // Domestic - Nice Apartment
@@ -124,7 +123,7 @@ namespace CountyCalls.Callouts
             if (!SharedVars.dlSuspect1.Exists())
             {
                 dlSystem.SendErrorMsg(3);
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.dlSystem, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -162,8 +161,8 @@ namespace CountyCalls.Callouts
 
         public override bool OnCalloutAccepted()
         {
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.DMST_Dispute;
-            SharedVars.LastCalloutRunning = SharedVars.dlCallouts.DMST_Dispute;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.CCDomestic;
+            SharedVars.LastCalloutRunning = SharedVars.dlCallouts.CCDomestic;
             LocationBlip = new Blip(CallPosition);
             LocationBlip.Color = Color.Red;
             LocationBlip.EnableRoute(Color.Red);
@@ -193,9 +192,9 @@ namespace CountyCalls.Callouts
         public override void Process()
         {
             // This is when the player ends the callout while being at the scene.
-            if (((Game.IsKeyDown(ConfigManager.EndCallKey) || (Game.IsKeyDown(ConfigManager.EndCalloutKey) && ConfigManager.EndCalloutKey != Keys.End)) && IsOnScene && CanEndCall) || (Game.IsControllerButtonDown(ConfigManager.ControllerEndCallKeyMod)))
+            if (((Game.IsKeyDown(ConfigManager.EndCallKey) || (Game.IsKeyDown(ConfigManager.EndCallKey) && ConfigManager.EndCallKey != Keys.End)) && IsOnScene && CanEndCall) || (Game.IsControllerButtonDown(ConfigManager.ControllerEndCallKeyMod)))
             {
-                if ((Game.IsKeyDownRightNow(ConfigManager.EndCallKey) || Game.IsKeyDownRightNow(ConfigManager.EndCalloutKey)) || (Game.IsControllerButtonDownRightNow(ConfigManager.ControllerEndCallKey)))
+                if ((Game.IsKeyDownRightNow(ConfigManager.EndCallKey) || Game.IsKeyDownRightNow(ConfigManager.EndCallKey)) || (Game.IsControllerButtonDownRightNow(ConfigManager.ControllerEndCallKey)))
                 {
                     if (!IsPlayerInside)
                     {
@@ -234,12 +233,12 @@ namespace CountyCalls.Callouts
                     localTmpSpawn.GetClosestVehicleSpawnPoint(out localSpecificSpawn);
                     localAngle = localSpecificSpawn.Heading;
                     Vector3 localTmpSpawn2 = localSpecificSpawn.Position;
-                    localDepVeh = SharedFuncs.CreatePoliceCar(localTmpSpawn2, SharedFuncs.LEOTypes.sheriff);
+                    localDepVeh = SharedFuncs.CreatePoliceCar(localTmpSpawn2, SharedFuncs.LEOTypes.LSSD);
                     localDepVeh.Heading = localAngle;
                     localSpawnPoint = localDepVeh.GetOffsetPositionRight(6f);
                     localDepVeh.SetPositionWithSnap(localSpawnPoint);
                     localDepSpawnPoint = localDepVeh.GetOffsetPositionRight(6f);
-                    SharedVars.dlBackup1 = SharedFuncs.CreateBackupPed(localDepSpawnPoint, 0.0f, SharedFuncs.LEOTypes.sheriff);
+                    SharedVars.dlBackup1 = SharedFuncs.CreateBackupPed(localDepSpawnPoint, 0.0f, SharedFuncs.LEOTypes.LSSD);
                     SharedVars.dlBackup1.WarpIntoVehicle(localDepVeh, -1);
                     localDepVeh.IsSirenOn = true;
                     localDepVeh.IsSirenSilent = true;
@@ -512,9 +511,9 @@ namespace CountyCalls.Callouts
                     SharedFuncs.DisplayKeyAlert(3);
                     dlSystem.BlockHelpMessages = true;
                     ShownDisplay = true;
-                    if (((Game.IsKeyDown(ConfigManager.TalkKey) || Game.IsKeyDown(ConfigManager.TalkCalloutKey)) && (ConfigManager.TalkCalloutKey != Keys.End)) || (Game.IsControllerButtonDown(ConfigManager.ControllerTalkKeyMod)))
+                    if (((Game.IsKeyDown(ConfigManager.TalkKey) || Game.IsKeyDown(ConfigManager.TalkKey)) && (ConfigManager.TalkKey != Keys.End)) || (Game.IsControllerButtonDown(ConfigManager.ControllerTalkKeyMod)))
                     {
-                        if ((Game.IsKeyDownRightNow(ConfigManager.TalkKey) || (Game.IsKeyDownRightNow(ConfigManager.TalkCalloutKey))) || (Game.IsControllerButtonDownRightNow(ConfigManager.ControllerTalkKey)))
+                        if ((Game.IsKeyDownRightNow(ConfigManager.TalkKey) || (Game.IsKeyDownRightNow(ConfigManager.TalkKey))) || (Game.IsControllerButtonDownRightNow(ConfigManager.ControllerTalkKey)))
                         {
                             dlSystem.LastEntryLocation = CallPosition;
                             dlSystem.WasInside = true;
@@ -571,7 +570,7 @@ namespace CountyCalls.Callouts
                                     SharedVars.dlSuspect2 = SharedFuncs.CreateSuspectPed(CallPosition, 0f);
                                     SharedVars.dlSuspect2.SetPositionWithSnap(InteriorPos2);
                                     SharedVars.dlSuspect2.MakeMissionPed();
-                                    SharedVars.dlSuspect2.SetPedTypeByType(PedExtensions.PedType.LiveContext_BasicMale);
+                                    SharedVars.dlSuspect2.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                                     GenerateInjuryDetails(SharedVars.dlSuspect2);
                                 }
                                 // 33% chance the ped will be dead:
@@ -587,7 +586,7 @@ namespace CountyCalls.Callouts
                                     SharedVars.dlSuspect2 = SharedFuncs.CreateSuspectPed(CallPosition, 0f);
                                     SharedVars.dlSuspect2.SetPositionWithSnap(InteriorPos2);
                                     SharedVars.dlSuspect2.MakeMissionPed();
-                                    SharedVars.dlSuspect2.SetPedTypeByType(PedExtensions.PedType.LiveContext_BasicMale);
+                                    SharedVars.dlSuspect2.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                                     GenerateInjuryDetails(SharedVars.dlSuspect2);
                                 }
                             }
@@ -627,9 +626,9 @@ namespace CountyCalls.Callouts
                 SharedFuncs.DisplayKeyAlert(4);
                 dlSystem.BlockHelpMessages = true;
                 ShownDisplay = true;
-                if (((Game.IsKeyDown(ConfigManager.TalkKey) || Game.IsKeyDown(ConfigManager.TalkCalloutKey)) && (ConfigManager.TalkCalloutKey != Keys.End)) || (Game.IsControllerButtonDown(ConfigManager.ControllerTalkKeyMod)))
+                if (((Game.IsKeyDown(ConfigManager.TalkKey) || Game.IsKeyDown(ConfigManager.TalkKey)) && (ConfigManager.TalkKey != Keys.End)) || (Game.IsControllerButtonDown(ConfigManager.ControllerTalkKeyMod)))
                 {
-                    if ((Game.IsKeyDownRightNow(ConfigManager.TalkKey) || (Game.IsKeyDownRightNow(ConfigManager.TalkCalloutKey))) || (Game.IsControllerButtonDownRightNow(ConfigManager.ControllerTalkKey)))
+                    if ((Game.IsKeyDownRightNow(ConfigManager.TalkKey) || (Game.IsKeyDownRightNow(ConfigManager.TalkKey))) || (Game.IsControllerButtonDownRightNow(ConfigManager.ControllerTalkKey)))
                     {
                         if (SharedVars.dlSuspect2.Exists() && !SharedVars.dlSuspect2.IsAlive)
                         {
@@ -693,7 +692,7 @@ namespace CountyCalls.Callouts
             GenerateScenarioSetup();
             SharedVars.dlSuspect1 = SharedFuncs.CreateSuspectPed(CallPosition, 0f);
             SharedVars.dlSuspect1.Heading = CallHeading;
-            SharedVars.dlSuspect1.SetPedTypeByType(PedExtensions.PedType.LiveContext_BasicMale);
+            SharedVars.dlSuspect1.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
             if (SetupScenario == 1 || SetupScenario == 2 || SetupScenario == 3 || SetupScenario == 4 || SetupScenario == 5)
             {
                 if (StartLocation == 1)
@@ -709,7 +708,7 @@ namespace CountyCalls.Callouts
                     {
                         SharedVars.dlSuspect2 = SharedFuncs.CreateSuspectPed(localSus2Spawn, 0f);
                     }
-                    SharedVars.dlSuspect2.SetPedTypeByType(PedExtensions.PedType.LiveContext_BasicMale);
+                    SharedVars.dlSuspect2.SetPedTypeByType(PedExtensions.PedType.CalloutSuspect);
                     SharedVars.dlSuspect2.SetPositionZ(CallPosition.Z);
                     SharedVars.dlSuspect1.Heading = SharedVars.dlSuspect1.CalculateHeadingTowardsEntity(SharedVars.dlSuspect2);
                     SharedVars.dlSuspect2.Heading = SharedVars.dlSuspect2.CalculateHeadingTowardsEntity(SharedVars.dlSuspect1);
@@ -803,10 +802,10 @@ namespace CountyCalls.Callouts
             GameFiber.Wait(1000);
             if (PlayerEndingCall != true)
             {
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.dlSystem, "Call force closed without being commanded during Domestic Dispute", new StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Domestic Dispute", new StackFrame(0).GetFileLineNumber());
                 dlSystem.DidCallCrash = true;
             }
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.None;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
             SharedFuncs.ResetAllCallRelatedGlobalVars();
             IsOnScene = false;
@@ -822,6 +821,7 @@ namespace CountyCalls.Callouts
             Suspect1IsInside = false;
             Suspect2IsInside = false;
             dlSystem.SendCode4();
+            base.End();
         }
     }
 }

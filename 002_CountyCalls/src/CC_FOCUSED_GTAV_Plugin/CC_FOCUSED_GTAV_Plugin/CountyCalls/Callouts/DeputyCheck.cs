@@ -6,6 +6,7 @@ using Rage;
 using Rage.Native;
 using LSPD_First_Response.Mod.API;
 using LSPD_First_Response.Mod.Callouts;
+using torsaNex;
 using torsaNex.SystemLibrary;
 
 namespace CountyCalls.Callouts
@@ -74,7 +75,7 @@ namespace CountyCalls.Callouts
             if (!foundSpawn)
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not find a valid spawn point for Deputy Check", new StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Deputy Check", new StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -84,7 +85,7 @@ namespace CountyCalls.Callouts
 
             scenario = 1;
 
-            if (SharedFuncs.GetScenarioType() == SharedFuncs.ScenarioType.Nighttime)
+            if (SharedFuncs.GetScenarioType() == SharedFuncs.ScenarioType.Rare)
             {
                 int randomnight = random.Next(1, 3);
 
@@ -150,7 +151,7 @@ namespace CountyCalls.Callouts
                 if (!SharedVars.dlBackup1.Exists() || !localDepVeh.Exists() || !SharedVars.dlSuspect1.Exists())
                 {
                     dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
+                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                     return false;
                 }
 
@@ -183,7 +184,7 @@ namespace CountyCalls.Callouts
                 if (!SharedVars.dlBackup1.Exists() || !localDepVeh.Exists() || !SharedVars.dlSuspect1.Exists())
                 {
                     dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
+                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                     return false;
                 }
 
@@ -229,7 +230,7 @@ namespace CountyCalls.Callouts
                 if (!SharedVars.dlBackup1.Exists() || !localDepVeh.Exists())
                 {
                     dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
+                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                     return false;
                 }
             }
@@ -278,7 +279,7 @@ namespace CountyCalls.Callouts
                 if (!SharedVars.dlBackup1.Exists() || !localDepVeh.Exists() || !SharedVars.dlSuspect1.Exists())
                 {
                     dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
+                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                     return false;
                 }
 
@@ -315,7 +316,7 @@ namespace CountyCalls.Callouts
                 if (!SharedVars.dlBackup1.Exists() || !localDepVeh.Exists() || !SharedVars.dlSuspect1.Exists())
                 {
                     dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
+                    SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                     return false;
                 }
 
@@ -327,7 +328,7 @@ namespace CountyCalls.Callouts
             else
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.General);
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Could not properly set 'scenario' var to acceptable value", new StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not properly set 'scenario' var to acceptable value", new StackFrame(0).GetFileLineNumber());
                 End();
             }
 
@@ -575,11 +576,11 @@ namespace CountyCalls.Callouts
                 {
                     if (Game.IsControllerConnected)
                     {
-                        SharedFuncs.DisplayKeyAlert((int)SharedFuncs.TextKeyType.HumanApprochTalk);
+                        SharedFuncs.DisplayKeyAlert((int)SharedEnums.KeyAlerts.TALK);
                     }
                     else
                     {
-                        SharedFuncs.DisplayKeyAlert((int)SharedFuncs.TextKeyType.HumanApprochTalk);
+                        SharedFuncs.DisplayKeyAlert((int)SharedEnums.KeyAlerts.TALK);
                     }
 
                     GameFiber.Wait(1000);
@@ -628,11 +629,11 @@ namespace CountyCalls.Callouts
                     Game.LocalPlayer.Character.PlayAmbientSpeech("GENERIC_INSULT_MED");
                     if (Game.IsControllerConnected)
                     {
-                        SharedFuncs.DisplayKeyAlert((int)SharedFuncs.TextKeyType.HumanApprochTalk);
+                        SharedFuncs.DisplayKeyAlert((int)SharedEnums.KeyAlerts.TALK);
                     }
                     else
                     {
-                        SharedFuncs.DisplayKeyAlert((int)SharedFuncs.TextKeyType.HumanApprochTalk);
+                        SharedFuncs.DisplayKeyAlert((int)SharedEnums.KeyAlerts.TALK);
                     }
 
                     CanPlayerKnock = true;
@@ -734,10 +735,10 @@ namespace CountyCalls.Callouts
             if (!PlayerEndingCall)
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.ForceClosed);
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.County_Callouts, "Call force closed without being commanded during Deputy Check", new StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Deputy Check", new StackFrame(0).GetFileLineNumber());
             }
 
-            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.None;
+            SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;
             dlSystem.IsRunningCallout = false;
 
             SharedFuncs.ResetAllCallRelatedGlobalVars();
@@ -754,6 +755,7 @@ namespace CountyCalls.Callouts
 
             CalloutRunning = false;
             dlSystem.SendCode4();
+            base.End();
 
         }
 
@@ -780,8 +782,8 @@ namespace CountyCalls.Callouts
 
         private void AssignSheriffModels()
         {
-            localDepVeh = SharedFuncs.CreatePoliceCar(localDepVehSpawn, SharedFuncs.LEOTypes.Sheriff);
-            SharedVars.dlBackup1 = SharedFuncs.CreateBackupPed(localDepSpawn, 0.0f, SharedFuncs.LEOTypes.Sheriff);
+            localDepVeh = SharedFuncs.CreatePoliceCar(localDepVehSpawn, SharedFuncs.LEOTypes.LSSD);
+            SharedVars.dlBackup1 = SharedFuncs.CreateBackupPed(localDepSpawn, 0.0f, SharedFuncs.LEOTypes.LSSD);
         }
 
         private void AIOfficerMakesArrest()
