@@ -127,6 +127,6 @@ namespace LSPD_First_Response.Mod.Callouts
         }
 
         // GameFiber.Abort unwinds a fiber with its own exception type; let it through.
-        static bool IsFiberAbort(Exception e) => e.GetType().DeclaringType == typeof(GameFiber);
+        static bool IsFiberAbort(Exception e) => e is System.Threading.ThreadAbortException || e.GetType().DeclaringType == typeof(GameFiber);
     }
 }

@@ -320,12 +320,13 @@ namespace CountyCalls.Callouts
                 {
                     IsInPursuit = true;
                 }
-                if(IsInPursuit == true && !Functions.IsPursuitStillRunning(pursuit))
-                {
-                    PlayerEndingCall = true;
-                    ResetAllCallRelatedGlobalVars();
-                    End();
-                }
+            }
+            if(IsInPursuit == true && !Functions.IsPursuitStillRunning(pursuit))
+            {
+                PlayerEndingCall = true;
+                ResetAllCallRelatedGlobalVars();
+                End();
+                return;
             }
             if(!dlSuspect1.IsAlive)
             {

@@ -204,7 +204,7 @@ namespace CountyCalls.Callouts
                         if (SharedVars.dlBlip_Sus1.Exists()) { SharedVars.dlBlip_Sus1.Delete(); }
                         if (SharedVars.dlBlip_Sus2.Exists()) { SharedVars.dlBlip_Sus2.Delete(); }
                         if (SharedVars.dlBlip_LEO1.Exists()) { SharedVars.dlBlip_LEO1.Delete(); }
-                        if ((SharedVars.dlBackup1.IsAlive) && SharedVars.dlBackup1.Exists() && localDepVeh.Exists())
+                        if (SharedVars.dlBackup1.Exists() && (SharedVars.dlBackup1.IsAlive) && localDepVeh.Exists())
                         {
                             SharedFuncs.IsPedCalloutBackup(SharedVars.dlBackup1);
                             SharedVars.dlBackup1.SetShouldFacePlayer(false);

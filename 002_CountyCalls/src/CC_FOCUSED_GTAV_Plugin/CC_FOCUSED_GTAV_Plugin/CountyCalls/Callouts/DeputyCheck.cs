@@ -217,6 +217,7 @@ namespace CountyCalls.Callouts
                 localDepVeh.SetPositionWithSnap(localDepVehSpawn);
                 localDepVeh.Heading = localAngle;
 
+                localDepSpawn = localDepVehSpawn;
                 SharedVars.dlBackup1.WarpIntoVehicle(localDepVeh, -1);
                 SharedVars.dlBackup1.RelationshipGroup = "COP";
                 Functions.SetPedAsCop(SharedVars.dlBackup1);
