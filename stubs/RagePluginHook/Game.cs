@@ -20,6 +20,7 @@ namespace Rage
         static readonly Dictionary<string, string> lastByTag = new Dictionary<string, string>();
         static readonly HashSet<Keys> pressed = new HashSet<Keys>(), down = new HashSet<Keys>();
         static uint time;
+        static string help;   // the help text set last in this frame: the one the game shows
 
         public static Player LocalPlayer { get; } = new Player();
         public static uint GameTime => time;
@@ -29,7 +30,7 @@ namespace Rage
 
         public static void LogTrivial(string text) => Print("log", text);
         public static void DisplayNotification(string text) => Print("notification", text);
-        public static void DisplayHelp(string text) => PrintChanged("help", text);
+        public static void DisplayHelp(string text) { lock (sync) help = text; }
         public static void DisplaySubtitle(string text) => Print("subtitle", text);
 
         public static bool IsKeyDown(Keys key) { lock (sync) return down.Contains(key); }
@@ -105,6 +106,9 @@ namespace Rage
                         try { h(null, new GraphicsEventArgs()); }
                         catch (Exception e) { LogTrivial($"FrameRender handler crashed: {e.GetType().FullName}: {e.Message}"); }
                     }
+                string shown;
+                lock (sync) { shown = help; help = null; }
+                if (shown != null) PrintChanged("help", shown);
             }
             finally
             {

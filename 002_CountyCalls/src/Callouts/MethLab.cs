@@ -416,7 +416,7 @@ namespace CountyCalls.Callouts
             }
 
             // Process Deaths
-            if (IsInPursuit & !SharedVars.dlSuspect1.IsAlive & !SharedVars.dlSuspect2.IsAlive)
+            if (IsInPursuit && !SharedVars.dlSuspect1.IsAlive && !SharedVars.dlSuspect2.IsAlive)
             {
                 if (SharedVars.dlBlip_Sus1.Exists())
                 {
