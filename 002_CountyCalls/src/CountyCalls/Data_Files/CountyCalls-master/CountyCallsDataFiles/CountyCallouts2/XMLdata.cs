@@ -264,7 +264,7 @@ namespace CountyCalls
                     );
                     xmlContents.Save(disputeSpawnsPath);
 
-                    Game.LogTrivial("Domestic Spawns file did not exist. Created default file.");
+                    Game.LogTrivial("Dispute Spawns file did not exist. Created default file.");
                 }
 
                 XDocument xmlFile = XDocument.Load(disputeSpawnsPath);
@@ -304,7 +304,7 @@ namespace CountyCalls
             catch (Exception e)
             {
                 Game.LogTrivial("County Callouts encountered an exception reading '" + disputeSpawnsPath + "'. It was: " + e.ToString());
-                Game.DisplayNotification("~r~Error reading PublicSpawns.xml. Using Legacy Mode. Default values set.");
+                Game.DisplayNotification("~r~Error reading DisputeSpawns.xml. Using Legacy Mode. Default values set.");
             }
 
             return CommonVariables.LegacyDisputeSpawnsWithHeadings;
