@@ -126,7 +126,7 @@ namespace LSPD_First_Response.Mod.Callouts
             Game.LogTrivial($"LSPDFR: callout {Name} crashed: {e.GetType().FullName}: {e.Message} {at}");
         }
 
-        // GameFiber.Abort unwinds a fiber with its own exception type; let it through.
-        static bool IsFiberAbort(Exception e) => e is System.Threading.ThreadAbortException || e.GetType().DeclaringType == typeof(GameFiber);
+        // The process shutting down aborts the fibers' threads; that is no crash.
+        static bool IsFiberAbort(Exception e) => e is System.Threading.ThreadAbortException;
     }
 }

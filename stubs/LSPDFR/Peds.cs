@@ -84,8 +84,5 @@ namespace LSPD_First_Response.Mod.API
             var s = State(ped);
             if (s != null && ped.IsAlive && !s.CantBeArrestedByPlayer) s.Arrested = true;
         }
-
-        public static (ContrabandType Type, string Description)[] GetPedContraband(Ped ped)
-            => ped.Exists() && states.TryGetValue(ped, out var s) ? s.Contraband.ToArray() : new (ContrabandType, string)[0];
     }
 }

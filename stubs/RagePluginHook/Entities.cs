@@ -140,7 +140,6 @@ namespace Rage
 
         public void PlayAmbientSpeech(string speech) { }
 
-        public void Kill() => Health = 0;
         public void Resurrect() { Health = MaxHealth; Tasks.ClearImmediately(); }
 
         public void WarpIntoVehicle(Vehicle v, int seat)
@@ -169,7 +168,6 @@ namespace Rage
     public class VehicleDoor
     {
         public bool IsOpen { get; private set; }
-        public void Open(bool instantly) => IsOpen = true;
         public void Close(bool instantly) => IsOpen = false;
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for RAGE Plugin Hook: Game (time, frames, keys, printed output) and the Player (not the real SDK).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Rage
@@ -20,6 +21,7 @@ namespace Rage
         static readonly Dictionary<string, string> lastByTag = new Dictionary<string, string>();
         static readonly HashSet<Keys> pressed = new HashSet<Keys>(), down = new HashSet<Keys>();
         static uint time;
+        static readonly HashSet<string> drawn = new HashSet<string>();   // tags PrintChanged drew this frame
         static string help;   // the help text set last in this frame: the one the game shows
 
         public static Player LocalPlayer { get; } = new Player();
@@ -50,10 +52,6 @@ namespace Rage
         {
             lock (sync) relations[(from.Name, to.Name)] = relationship;
         }
-        public static Relationship GetRelationshipBetweenRelationshipGroups(RelationshipGroup from, RelationshipGroup to)
-        {
-            lock (sync) return from == to ? Relationship.Companion : relations.TryGetValue((from.Name, to.Name), out var r) ? r : Relationship.Neutral;
-        }
 
         // GTA V's name hash (Jenkins one-at-a-time over the lower-case name).
         public static uint GetHashKey(string name)
@@ -70,17 +68,21 @@ namespace Rage
             var line = $"[{tag}] {text}";
             lock (sync)
             {
-                lastByTag[tag] = text;
                 lines.Add(line);
                 Console.Out.WriteLine(line);
                 Console.Out.Flush();
             }
         }
 
+        // For what the game redraws every frame (help, timer bars): prints when it differs from last frame's.
         public static void PrintChanged(string tag, string text)
         {
             lock (sync)
+            {
+                drawn.Add(tag);
                 if (lastByTag.TryGetValue(tag, out var last) && last == text) return;
+                lastByTag[tag] = text;
+            }
             Print(tag, text);
         }
 
@@ -109,6 +111,11 @@ namespace Rage
                 string shown;
                 lock (sync) { shown = help; help = null; }
                 if (shown != null) PrintChanged("help", shown);
+                lock (sync)
+                {
+                    foreach (var tag in lastByTag.Keys.Where(t => !drawn.Contains(t)).ToList()) lastByTag.Remove(tag);
+                    drawn.Clear();
+                }
             }
             finally
             {

@@ -17,13 +17,11 @@ namespace Rage
         readonly SemaphoreSlim paused = new SemaphoreSlim(0);
         readonly Thread thread;
         uint wakeTime;
-        bool aborted;
         volatile bool alive = true;
 
         public string Name { get; set; }
         public bool IsAlive => alive;
         public static bool CanSleepNow => current != null;
-        public static GameFiber CurrentFiber => current;
 
         GameFiber(ThreadStart start, string name)
         {
@@ -50,8 +48,7 @@ namespace Rage
         {
             current = this;
             resume.Wait();
-            try { if (!aborted) start(); }
-            catch (FiberAborted) { }
+            try { start(); }
             catch (ThreadAbortException) { return; } // process shutting down
             catch (Exception e)
             {
@@ -98,19 +95,6 @@ namespace Rage
         {
             paused.Release();
             resume.Wait();
-            if (aborted) throw new FiberAborted();
-        }
-
-        sealed class FiberAborted : Exception { }
-
-        // Ends the fiber: it unwinds (finally blocks run) at the point where it paused.
-        public void Abort()
-        {
-            if (!alive || aborted) return;
-            aborted = true;
-            if (current == this) throw new FiberAborted();
-            resume.Release();
-            paused.Wait();
         }
     }
 }

@@ -10,12 +10,8 @@ namespace Rage
         public Vector3(float x, float y, float z) { X = x; Y = y; Z = z; }
 
         public static readonly Vector3 Zero = new Vector3(0, 0, 0);
-        public static readonly Vector3 RelativeFront = new Vector3(0, 1, 0);
         public static readonly Vector3 RelativeBack = new Vector3(0, -1, 0);
-        public static readonly Vector3 RelativeRight = new Vector3(1, 0, 0);
         public static readonly Vector3 RelativeLeft = new Vector3(-1, 0, 0);
-        public static readonly Vector3 RelativeTop = new Vector3(0, 0, 1);
-        public static readonly Vector3 RelativeBottom = new Vector3(0, 0, -1);
 
         public float Length() => (float)Math.Sqrt(X * X + Y * Y + Z * Z);
 

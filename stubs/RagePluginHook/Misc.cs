@@ -13,9 +13,6 @@ namespace Rage.Attributes
         public string Name { get; }
         public string Description { get; set; }
         public string Author { get; set; }
-        public string EntryPoint { get; set; }
-        public string ExitPoint { get; set; }
-        public string PrefersSingleInstance { get; set; }
     }
 }
 

@@ -30,7 +30,6 @@ namespace Rage
     {
         public AnimationSet(string name) { Name = name; }
         public string Name { get; }
-        public bool IsLoaded => true;
         public void LoadAndWait() { }
         public static implicit operator AnimationSet(string name) => new AnimationSet(name);
         public override string ToString() => Name;
@@ -197,8 +196,6 @@ namespace Rage
         readonly List<WeaponDescriptor> weapons = new List<WeaponDescriptor>();
         WeaponDescriptor equipped;
 
-        public WeaponDescriptor[] Weapons => weapons.ToArray();
-
         public WeaponDescriptor GiveNewWeapon(WeaponAsset asset, int ammo, bool equipNow)
         {
             var w = Find(asset.Hash);
@@ -220,8 +217,6 @@ namespace Rage
                 equipped = w;
             }
         }
-
-        public bool HasWeapon(WeaponAsset asset) => Find(asset.Hash) != null;
 
         WeaponDescriptor Find(uint hash) => weapons.FirstOrDefault(w => w.Asset.Hash == hash);
     }
