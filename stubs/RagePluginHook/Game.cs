@@ -1,7 +1,6 @@
 // Stand-in for RAGE Plugin Hook: Game (time, frames, keys, printed output) and the Player (not the real SDK).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace Rage
@@ -18,11 +17,9 @@ namespace Rage
     {
         static readonly object sync = new object();
         static readonly List<string> lines = new List<string>();
-        static readonly Dictionary<string, string> lastByTag = new Dictionary<string, string>();
         static readonly HashSet<Keys> pressed = new HashSet<Keys>(), down = new HashSet<Keys>();
         static uint time;
-        static readonly HashSet<string> drawn = new HashSet<string>();   // tags PrintChanged drew this frame
-        static string help;   // the help text set last in this frame: the one the game shows
+        static HashSet<string> drawnLastFrame = new HashSet<string>(), drawnThisFrame = new HashSet<string>();
 
         public static Player LocalPlayer { get; } = new Player();
         public static uint GameTime => time;
@@ -32,7 +29,7 @@ namespace Rage
 
         public static void LogTrivial(string text) => Print("log", text);
         public static void DisplayNotification(string text) => Print("notification", text);
-        public static void DisplayHelp(string text) { lock (sync) help = text; }
+        public static void DisplayHelp(string text) => PrintChanged("help", text);
         public static void DisplaySubtitle(string text) => Print("subtitle", text);
 
         public static bool IsKeyDown(Keys key) { lock (sync) return down.Contains(key); }
@@ -74,21 +71,17 @@ namespace Rage
             }
         }
 
-        // For what the game redraws every frame (help, timer bars): prints when it differs from last frame's.
+        // For what the game redraws every frame (help, timer bars): prints it unless it was drawn the frame before.
         public static void PrintChanged(string tag, string text)
         {
             lock (sync)
-            {
-                drawn.Add(tag);
-                if (lastByTag.TryGetValue(tag, out var last) && last == text) return;
-                lastByTag[tag] = text;
-            }
+                if (!drawnThisFrame.Add(tag + text) || drawnLastFrame.Contains(tag + text)) return;
             Print(tag, text);
         }
 
         public static IReadOnlyList<string> Lines { get { lock (sync) return lines.ToArray(); } }
 
-        public static void ClearLines() { lock (sync) { lines.Clear(); lastByTag.Clear(); } }
+        public static void ClearLines() { lock (sync) { lines.Clear(); drawnLastFrame.Clear(); } }
 
         public static void PressKey(Keys key) { lock (sync) pressed.Add(key); }
 
@@ -108,14 +101,7 @@ namespace Rage
                         try { h(null, new GraphicsEventArgs()); }
                         catch (Exception e) { LogTrivial($"FrameRender handler crashed: {e.GetType().FullName}: {e.Message}"); }
                     }
-                string shown;
-                lock (sync) { shown = help; help = null; }
-                if (shown != null) PrintChanged("help", shown);
-                lock (sync)
-                {
-                    foreach (var tag in lastByTag.Keys.Where(t => !drawn.Contains(t)).ToList()) lastByTag.Remove(tag);
-                    drawn.Clear();
-                }
+                lock (sync) { drawnLastFrame = drawnThisFrame; drawnThisFrame = new HashSet<string>(); }
             }
             finally
             {
