@@ -44,11 +44,8 @@ namespace Rage
         public static void FadeScreenOut(int milliseconds, bool waitForCompletion) { if (waitForCompletion && GameFiber.CanSleepNow) GameFiber.Wait(milliseconds); }
         public static void FadeScreenIn(int milliseconds, bool waitForCompletion) { if (waitForCompletion && GameFiber.CanSleepNow) GameFiber.Wait(milliseconds); }
 
-        static readonly Dictionary<(string, string), Relationship> relations = new Dictionary<(string, string), Relationship>();
-        public static void SetRelationshipBetweenRelationshipGroups(RelationshipGroup from, RelationshipGroup to, Relationship relationship)
-        {
-            lock (sync) relations[(from.Name, to.Name)] = relationship;
-        }
+        // Nothing in this world fights by itself, so relationships change nothing.
+        public static void SetRelationshipBetweenRelationshipGroups(RelationshipGroup from, RelationshipGroup to, Relationship relationship) { }
 
         // GTA V's name hash (Jenkins one-at-a-time over the lower-case name).
         public static uint GetHashKey(string name)
