@@ -40,6 +40,7 @@ namespace CountyCallsHost
             switch (c[0])
             {
                 case "duty": Functions.SetOnDuty(true); break;
+                case "offduty": Functions.SetOnDuty(false); break;
                 case "callout":
                     int seen = Game.Lines.Count;
                     Functions.StartCallout(c[1]);

@@ -15,7 +15,6 @@ using Xunit;
 namespace CountyCalls.Tests
 {
     // The game as the host example starts it: torsaNex as RPH does, County Callouts as LSPDFR does, then on duty.
-    // Once a process: going on duty again would start torsaNex's loops a second time.
     public sealed class GameFixture
     {
         public static readonly Vector3 Start = new Vector3(1853.3f, 3686.6f, 34.3f);

@@ -31,7 +31,8 @@ namespace CountyCalls.Tests
             finally { Functions.SetVersion(new Version("0.4.9")); }
         }
 
-        // Job 2: on duty, the settings and spawn files are read (made when missing), the callouts registered, torsaNex started.
+        // Job 2: on duty, the settings and spawn files are read (made when missing), the callouts registered, torsaNex
+        // started; on duty again after off duty, all but torsaNex's start again.
         [Fact]
         public void GoingOnDutyReadsFilesRegistersCalloutsAndStartsTorsaNex()
         {
@@ -42,6 +43,12 @@ namespace CountyCalls.Tests
             Assert.Contains("[log] ** [dLogging]:: [County Callouts] Loaded all loops within Initialise of torsaNex!", Fixture.StartupLines);
             Assert.Equal(Keys.End, torsaNex.SystemLibrary.ConfigManager.EndCallKey);
             Assert.Equal("sheriff", torsaNex.SystemLibrary.CustomizationManager.LSSDVehModel1);
+
+            Functions.SetOnDuty(false);
+            Functions.SetOnDuty(true);
+            Game.RunFor(5000);
+            Assert.True(Shown("notification", "Successfully registered 8 callouts"));
+            Assert.False(Shown("log", "Loaded all loops"));
         }
     }
 }

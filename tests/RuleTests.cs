@@ -299,6 +299,21 @@ namespace CountyCalls.Tests
             Assert.All(blips, b => Assert.False(b.Exists()));
         }
 
+        // Clearing a call's area deletes passers-by but spares the callout's suspects, police and backup officers.
+        [Fact]
+        public void ClearingAnAreaSparesCalloutPeds()
+        {
+            Ped suspect = SharedFuncs.CreateSuspectPed(Player.Position + new Vector3(2f, 0f, 0f), 0f);
+            Ped officer = SharedFuncs.CreateLEOPed(Player.Position + new Vector3(4f, 0f, 0f), 0f, SharedFuncs.LEOTypes.LSSD);
+            Ped backup = SharedFuncs.CreateBackupPed(Player.Position + new Vector3(6f, 0f, 0f), 0f, SharedFuncs.LEOTypes.LSSD);
+            Ped passerBy = new Ped(Player.Position + new Vector3(8f, 0f, 0f));
+
+            SharedFuncs.ClearAreaOfPeds(Player.Position, 30f);
+
+            Assert.All(new[] { Player, suspect, officer, backup }, p => Assert.True(p.Exists()));
+            Assert.False(passerBy.Exists());
+        }
+
         // GTA headings: degrees, 0 = north, counter-clockwise.
         [Fact]
         public void HeadingTowardsAPositionIsCountedCounterClockwiseFromNorth()

@@ -17,15 +17,18 @@ namespace CountyCalls.Tests
     {
         public SystemTests(GameFixture fixture) : base(fixture) { }
 
-        // Job 11: the talk key stops the callout's suspect and opens the menu; each question shows the question and the
-        // answer for the suspect's attitude in this callout; visual inspection shows the injury.
+        // Job 11: the talk key stops the callout's suspect and opens the menu, also with the dead animal nearer the player;
+        // each question shows the question and the answer for the suspect's attitude in this callout; visual inspection
+        // shows the injury.
         [Fact]
         public void TalkKeyOpensTheMenuWhoseQuestionsGetAnswersAndInspectionShowsTheInjury()
         {
             Accept("AnimalHit");
             GoToCallout();
             Ped driver = SharedVars.dlSuspect1;
-            GoTo(driver, 1.5f);
+            GoTo(driver, 2f);
+            World.GetAllPeds().Single(p => !p.IsAlive).Position = Player.Position + (Player.Position - driver.Position) * 0.6f;
+            Game.RunFrame();
             Assert.True(Shown("help", "Press ~t_NumPad1~ to interact with this person."));
 
             Press(ConfigManager.TalkKey);
@@ -50,8 +53,8 @@ namespace CountyCalls.Tests
             Assert.Contains(help.Single(l => l.Contains("[Visual Inspection]")), List("VisualInjury", 3).Select(i => "[help] ~y~[Visual Inspection]: ~r~" + i));
         }
 
-        // Job 12: the shout key does nothing to a callout ped 40 m away; at 15 m it stops it, or a hostile one may
-        // instead flee into a pursuit (Unstable) or fight the player.
+        // Job 12: the shout key does nothing to a callout ped 40 m away; at 15 m it stops it, also past a dead ped
+        // nearer the player, or a hostile one may instead flee into a pursuit (Unstable) or fight the player.
         [Fact]
         public void ShoutKeyStopsCalloutPedsWithinThirtyMetres()
         {
@@ -63,6 +66,7 @@ namespace CountyCalls.Tests
             Assert.False(Functions.IsPedStoppedByPlayer(suspect));
 
             GoTo(suspect, 15f);
+            new Ped(Player.Position + new Vector3(0f, 0f, 1f)).Health = 0;
             Press(ConfigManager.ShoutKey);
             Assert.Single(Lines("subtitle"), l => l.StartsWith("[subtitle] ~y~[YOU]: ~w~"));
             bool stopped = Functions.IsPedStoppedByPlayer(suspect);
@@ -72,11 +76,12 @@ namespace CountyCalls.Tests
             else Assert.True(stopped);
         }
 
-        // Job 13: a callout backup officer walks up to the player, stands by him, runs after him, and stays put while
-        // the player drives.
+        // Job 13: a callout backup officer walks up to the player past a dead ped beside him, stands by him, runs after
+        // him, and stays put while the player drives.
         [Fact]
         public void BackupOfficerFollowsThePlayerOnFoot()
         {
+            new Ped(Player.Position + new Vector3(1f, 0f, 0f)).Health = 0;
             Ped cop = SharedFuncs.CreateBackupPed(Player.Position + new Vector3(10f, 0f, 0f), 0f, SharedFuncs.LEOTypes.LSSD);
             Game.RunFor(200);
             Assert.InRange(cop.DistanceTo(Player), 0f, 1.5f);
@@ -179,7 +184,8 @@ namespace CountyCalls.Tests
         }
 
         // Job 17: a Domestic call that ends uncommanded while the player is inside the residence leaves a warning, and
-        // at the entry the talk key takes the player out and clears it. Only some start locations have a door: retried.
+        // at the entry the talk key takes the player out and clears it; on the next call the talk prompt shows again.
+        // Only some start locations have a door: retried.
         [Fact]
         public void DomesticEndedWhileInsideWarnsAndLetsThePlayerOutAtTheEntry()
         {
@@ -217,6 +223,11 @@ namespace CountyCalls.Tests
                 Game.ClearLines();
                 Game.RunFor(500);
                 Assert.False(Shown("help", "[Warning]"));
+
+                Accept("AnimalHit");
+                GoToCallout();
+                GoTo(SharedVars.dlSuspect1, 1.5f);
+                Assert.True(Shown("help", "to interact with this person."));
             }
             finally { dlSystem.DomesticChance = chance; }
         }

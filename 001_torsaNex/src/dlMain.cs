@@ -833,10 +833,10 @@ namespace torsaNex
                     foreach (var ped in peds)
                     {
                         if (!ped.Exists())
-                            break;
+                            continue;
 
                         if (!ped.IsAlive)
-                            break;
+                            continue;
 
                         if (ped.IsOnFoot)
                         {
@@ -868,7 +868,7 @@ namespace torsaNex
                     foreach (var ped in peds)
                     {
                         if (!ped.Exists())
-                            break;
+                            continue;
 
                         if (!ped.IsAlive)
                         {
@@ -885,7 +885,7 @@ namespace torsaNex
                                     blip.Delete();
                                 }
                             }
-                            break;
+                            continue;
                         }
 
                         if (ped.IsOnFoot)
@@ -1114,6 +1114,7 @@ namespace torsaNex
                                     DidCallCrash = false;
                                     SharedVars.LastCalloutRunning = SharedVars.dlCallouts.NONE;
                                     WasInside = false;
+                                    BlockHelpMessages = false;
                                 }
                             }
                         }
@@ -1122,6 +1123,7 @@ namespace torsaNex
                             DidCallCrash = false;
                             SharedVars.LastCalloutRunning = SharedVars.dlCallouts.NONE;
                             WasInside = false;
+                            BlockHelpMessages = false;
                         }
                     }
 
@@ -1271,10 +1273,10 @@ namespace torsaNex
                     foreach (var ped in peds)
                     {
                         if (!ped.Exists())
-                            break;
+                            continue;
 
                         if (!ped.IsAlive)
-                            break;
+                            continue;
 
                         if (!ped.GetGeneratedResponses())
                         {

@@ -16,7 +16,7 @@ namespace LSPD_First_Response.Mod.API
         static readonly List<Type> callouts = new List<Type>();
         static readonly Random random = new Random();
         static Version version = new Version(0, 4, 9);
-        static bool pullover;
+        static bool pullover, isOnDuty;
 
         public static Version GetVersion() => version;
         public static Assembly[] GetAllUserPlugins() => Plugin.Loaded;
@@ -84,9 +84,11 @@ namespace LSPD_First_Response.Mod.API
         // Host side
         public static void SetVersion(Version v) => version = v ?? throw new ArgumentNullException(nameof(v));
 
-        // Raised on every call (also when the state does not change), so each test can go on duty.
+        // Raised only when the duty state changes.
         public static void SetOnDuty(bool onDuty)
         {
+            if (onDuty == isOnDuty) return;
+            isOnDuty = onDuty;
             var handlers = OnOnDutyStateChanged;
             if (handlers != null) GameFiber.StartNew(() => handlers(onDuty), "OnOnDutyStateChanged");
         }

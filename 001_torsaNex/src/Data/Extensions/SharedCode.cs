@@ -747,7 +747,7 @@ namespace torsaNex.SystemLibrary
 
         private static bool CanPedBeDeleted(Ped ped)
         {
-            if (IsPedCallSuspect(ped) || IsPedCallWitness(ped) || IsPedLEO(ped) || ped.IsPlayer)
+            if (IsPedCallSuspect(ped) || IsPedCallWitness(ped) || IsPedLEO(ped) || IsPedCalloutBackup(ped) || ped.IsPlayer)
             {
                 return false;
             }

@@ -19,8 +19,13 @@ namespace torsaNex
     //Not initialised yet
     internal static class dlSystemHandler
     {
+        private static bool IsInitialised = false;
+
         internal static void Initialise()
         {
+            if (IsInitialised) { return; }
+            IsInitialised = true;
+
             GameFiber.StartNew(delegate
             {
 
