@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -32,8 +33,8 @@ namespace CountyCalls.Tests
             ["Lab"] = ("LabSpawns.xml", XMLdata.LoadLabSpawnsFromXMLFile, CommonVariables.LegacyMethLabLocations, "LabSpawn"),
         };
 
-        // A good file gives its entries in order; entries with too few or unreadable values are skipped. Domestic
-        // entries also have an interior id.
+        // A good file gives its entries in order, also where the culture writes decimal commas; entries with too few or
+        // unreadable values are skipped. Domestic entries also have an interior id.
         [Theory]
         [InlineData("Domestic", ", 1")]
         [InlineData("Dispute", "")]
@@ -49,8 +50,18 @@ namespace CountyCalls.Tests
                 + $"<{s.Element} SpawnInfo=\"x, 20f, 30f, 90f, 1\" /><{s.Element} Other=\"1\" /><{s.Element} SpawnInfo=\"{second}\" /></CountyCallsXML>", () =>
             {
                 string id = interior.Replace(", ", "|");
-                Assert.Equal(new[] { "(1435.5, 3657.1, 34.4)|287.1" + id, "(10, 20, 30)|90" + id }, Read(s.Load()));
+                var expected = new[] { "(1435.5, 3657.1, 34.4)|287.1" + id, "(10, 20, 30)|90" + id };
+                Assert.Equal(expected, Read(s.Load()));
                 Assert.Contains(Lines("log"), l => l.StartsWith("[log] ** [dLogging]::INFO: Total ") && l.EndsWith(" Spawns Found: 2"));
+                var culture = CultureInfo.CurrentCulture;
+                IList loaded;
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    loaded = s.Load();
+                }
+                finally { CultureInfo.CurrentCulture = culture; }
+                Assert.Equal(expected, Read(loaded));
             });
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -51,6 +52,30 @@ namespace CountyCalls.Tests
             var help = Game.Lines.Skip(seen).Where(l => l.StartsWith("[help] ")).ToList();
             Assert.Contains("[help] ~y~Giving quick visual inspection...", help);
             Assert.Contains(help.Single(l => l.Contains("[Visual Inspection]")), List("VisualInjury", 3).Select(i => "[help] ~y~[Visual Inspection]: ~r~" + i));
+        }
+
+        // With spawn logging on, the spawn key adds the player's spot to Spawns.txt in the game's folder, in the spawn
+        // files' number format whatever the culture, and the main loop goes on.
+        [Fact]
+        public void SpawnKeyAddsThePlayersSpotToSpawnsTxt()
+        {
+            if (Directory.Exists("Plugins/LSPDFR/CalloutTools")) Directory.Delete("Plugins/LSPDFR/CalloutTools", true);
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            try
+            {
+                SharedVars.AddSpawnsEnabled = true;
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                Player.Heading = 90f;
+                Press(Keys.NumPad7);
+                Press(Keys.NumPad7);
+            }
+            finally
+            {
+                SharedVars.AddSpawnsEnabled = false;
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+            Assert.True(Shown("help", "Successfully added new Spawnpoint to Spawns.txt!"));
+            Assert.Equal(new[] { "1853.3, 3686.6, 34.3, 90", "1853.3, 3686.6, 34.3, 90" }, File.ReadAllLines("Plugins/LSPDFR/CalloutTools/Spawns.txt"));
         }
 
         // Job 12: the shout key does nothing to a callout ped 40 m away; at 15 m it stops it, also past a dead ped

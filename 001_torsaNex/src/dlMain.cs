@@ -1076,9 +1076,10 @@ namespace torsaNex
                     {
                         Vector3 postion = Game.LocalPlayer.Character.Position;
                         float heading = Game.LocalPlayer.Character.Heading;
-                        string spawn = string.Format("{0}, {1}, {2}, {3}", postion.X, postion.Y, postion.Z, heading);
+                        string spawn = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", postion.X, postion.Y, postion.Z, heading);
 
-                        var f = @"C:\Program Files (x86)\Steam\steamapps\common\Grand Theft Auto V\plugins\LSPDFR\CalloutTools\Spawns.txt";
+                        var f = @"Plugins/LSPDFR/CalloutTools/Spawns.txt";
+                        Directory.CreateDirectory(Path.GetDirectoryName(f));
                         if (File.Exists(f))
                         {
                             File.AppendAllText(f, spawn + Environment.NewLine);

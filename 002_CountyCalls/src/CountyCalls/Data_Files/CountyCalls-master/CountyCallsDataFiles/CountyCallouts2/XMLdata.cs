@@ -1,5 +1,6 @@
 using Rage;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 using System.Linq;
@@ -139,9 +140,9 @@ namespace CountyCalls
                     if (spawnValues.Length >= 5)
                     {
                         float posX, posY, posZ;
-                        if (float.TryParse(spawnValues[0].TrimEnd('f'), out posX) &&
-                            float.TryParse(spawnValues[1].TrimEnd('f'), out posY) &&
-                            float.TryParse(spawnValues[2].TrimEnd('f'), out posZ))
+                        if (float.TryParse(spawnValues[0].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posX) &&
+                            float.TryParse(spawnValues[1].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posY) &&
+                            float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ))
                         {
                             Vector3 spawnPos = new Vector3(posX, posY, posZ);
 
@@ -149,7 +150,7 @@ namespace CountyCalls
                             int interiorID;
 
 
-                            if (float.TryParse(spawnValues[3].TrimEnd('f'), out heading) &&
+                            if (float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading) &&
                                 int.TryParse(spawnValues[4], out interiorID))
                             {
                                 Tuple<Vector3, float, int> tempTuple = new Tuple<Vector3, float, int>(spawnPos, heading, interiorID);
@@ -279,10 +280,10 @@ namespace CountyCalls
                     if (spawnValues.Length >= 4)
                     {
                         float posX, posY, posZ, heading;
-                        if (float.TryParse(spawnValues[0].TrimEnd('f'), out posX) &&
-                            float.TryParse(spawnValues[1].TrimEnd('f'), out posY) &&
-                            float.TryParse(spawnValues[2].TrimEnd('f'), out posZ) &&
-                            float.TryParse(spawnValues[3].TrimEnd('f'), out heading))
+                        if (float.TryParse(spawnValues[0].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posX) &&
+                            float.TryParse(spawnValues[1].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posY) &&
+                            float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ) &&
+                            float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
                         {
                             Tuple<Vector3, float> tempTuple = new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading);
                             retSpawns.Add(tempTuple);
@@ -455,10 +456,10 @@ namespace CountyCalls
                     if (spawnValues.Length >= 4)
                     {
                         float posX, posY, posZ, heading;
-                        if (float.TryParse(spawnValues[0].TrimEnd('f'), out posX) &&
-                            float.TryParse(spawnValues[1].TrimEnd('f'), out posY) &&
-                            float.TryParse(spawnValues[2].TrimEnd('f'), out posZ) &&
-                            float.TryParse(spawnValues[3].TrimEnd('f'), out heading))
+                        if (float.TryParse(spawnValues[0].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posX) &&
+                            float.TryParse(spawnValues[1].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posY) &&
+                            float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ) &&
+                            float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
                         {
                             Tuple<Vector3, float> tempTuple = new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading);
                             retSpawns.Add(tempTuple);
@@ -559,10 +560,10 @@ namespace CountyCalls
                     if (spawnValues.Length >= 4)
                     {
                         float posX, posY, posZ, heading;
-                        if (float.TryParse(spawnValues[0].TrimEnd('f'), out posX) &&
-                            float.TryParse(spawnValues[1].TrimEnd('f'), out posY) &&
-                            float.TryParse(spawnValues[2].TrimEnd('f'), out posZ) &&
-                            float.TryParse(spawnValues[3].TrimEnd('f'), out heading))
+                        if (float.TryParse(spawnValues[0].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posX) &&
+                            float.TryParse(spawnValues[1].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posY) &&
+                            float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ) &&
+                            float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
                         {
                             Tuple<Vector3, float> tempTuple = new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading);
                             retSpawns.Add(tempTuple);
