@@ -960,7 +960,7 @@ namespace torsaNex
                                                         "LOOK AT ME AND STOP WHAT YOU'RE DOING!", "THIS IS THE SHERIFF DEPARTMENT! STAY PUT!",
                                                         "FREEZE OR I WILL USE ELEVATED FORCE!"};
 
-                                                        string randString = sentences[SharedVars.rnd.Next((int)sentences.Length)];
+                                                        string randString = sentences[SharedVars.rnd.Next(sentences.Length)];
                                                         Game.DisplaySubtitle("~y~[YOU]: ~w~" + randString);
 
                                                         // Some peds we will just make stop, but for more hostile ones

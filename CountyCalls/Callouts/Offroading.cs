@@ -81,7 +81,7 @@ namespace CountyCalls.Callouts
             var foundSpawn = false;
             do
             {
-                localSpawn = Rage.World.GetNextPositionOnStreet(Game.LocalPlayer.Character.Position.Around((float)ConfigManager.MinCallDistance, (float)ConfigManager.MaxCallDistance));
+                localSpawn = Rage.World.GetNextPositionOnStreet(Game.LocalPlayer.Character.Position.Around(ConfigManager.MinCallDistance, ConfigManager.MaxCallDistance));
                 localSpawn.GetClosestVehicleSpawnPoint(out localSpecificSpawn);
                 localAngle = localSpecificSpawn.Heading;
                 localNextSpawn = localSpecificSpawn.Position;
@@ -100,7 +100,7 @@ namespace CountyCalls.Callouts
             if (!foundSpawn)
             {
                 dlSystem.SendErrorMsg(4);
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Illegal Offroading", (int)new System.Diagnostics.StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Illegal Offroading", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
 
@@ -119,7 +119,7 @@ namespace CountyCalls.Callouts
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists())
             {
                 dlSystem.SendErrorMsg(3);
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", (int)new System.Diagnostics.StackFrame(0).GetFileLineNumber());
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
 

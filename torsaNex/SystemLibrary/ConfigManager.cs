@@ -1,6 +1,5 @@
 using System;
 using Rage;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace torsaNex.SystemLibrary
@@ -26,9 +25,9 @@ namespace torsaNex.SystemLibrary
 
         public static void Initialise()
         {
-            GameFiber.StartNew((ThreadStart)(() =>
+            GameFiber.StartNew(() =>
             {
-            }));  
+            });  
 
             LoadInitialisationFileValues();
         }

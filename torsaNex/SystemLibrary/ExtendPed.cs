@@ -170,7 +170,7 @@ namespace torsaNex.SystemLibrary
         // PF: MentalState -- setter and getter (getter also gives the state through an out parameter)
         public static int GetMentalState(this Ped ped, out Mental mentalState)
         {
-            var state = (int)_props.GetOrCreateValue(ped).MentalState;
+            var state = _props.GetOrCreateValue(ped).MentalState;
 
             mentalState = (Mental)state;
             return state;
