@@ -789,19 +789,19 @@ namespace torsaNex
 
         public static void SendErrorMsg(int type)
         {
-            if (type == 1)
+            if (type == (int)dlErrorTypes.ForceClosed)
             {
                 Game.DisplayNotification("~r~[Error]: There was an issue with the callout and it was force stopped. Saved to ragepluginhook log!");
             }
-            else if (type == 2)
+            else if (type == (int)dlErrorTypes.General)
             {
                 Game.DisplayNotification("~r~[Error]: There was an internal issue with County Callouts. Saved to ragepluginhook log!");
             }
-            else if (type == 3)
+            else if (type == (int)dlErrorTypes.Entities)
             {
                 Game.DisplayNotification("~r~[Error]: County Callouts had an issue verifying assets required for call. Saved to ragepluginhook log!");
             }
-            else if (type == 4)
+            else if (type == (int)dlErrorTypes.Location)
             {
                 Game.DisplayNotification("~y~[Warning]: County Callouts could not find a valid spawn position for the chosen callout.");
             }
@@ -917,7 +917,7 @@ namespace torsaNex
                                         GameFiber.Wait(1000);
                                     }
 
-                                    ped.Tasks.PlayAnimation("amb@world_human_cop_idles@male@base", "base", 8.0f, AnimationFlags.Loop | (AnimationFlags)128);
+                                    ped.Tasks.PlayAnimation("amb@world_human_cop_idles@male@base", "base", 8.0f, AnimationFlags.Loop | CancelableAnimationFlag);
                                 }
                                 else if (Game.LocalPlayer.Character.DistanceTo(ped.Position) > 4f && Game.LocalPlayer.Character.DistanceTo(ped.Position) < 15f)
                                 {
@@ -931,7 +931,7 @@ namespace torsaNex
                                 }
                                 else if (Game.LocalPlayer.Character.DistanceTo(ped.Position) >= 251f)
                                 {
-                                    ped.Tasks.PlayAnimation("amb@world_human_cop_idles@male@base", "base", 8.0f, AnimationFlags.Loop | (AnimationFlags)128);
+                                    ped.Tasks.PlayAnimation("amb@world_human_cop_idles@male@base", "base", 8.0f, AnimationFlags.Loop | CancelableAnimationFlag);
                                 }
                             }
                             // END SECTION
@@ -1440,12 +1440,12 @@ namespace torsaNex
                                     if (rand == 1)
                                     {
                                         ped.Tasks.PlayAnimation("amb@world_human_bum_standing@drunk@idle_a", "idle_b", -1f,
-                                          AnimationFlags.Loop | (AnimationFlags)128);
+                                          AnimationFlags.Loop | CancelableAnimationFlag);
                                     }
                                     else
                                     {
                                         ped.Tasks.PlayAnimation("amb@world_human_bum_standing@drunk@idle_a", "idle_c", -1f,
-                                          AnimationFlags.Loop | (AnimationFlags)128);
+                                          AnimationFlags.Loop | CancelableAnimationFlag);
                                     }
                                 }
                             }

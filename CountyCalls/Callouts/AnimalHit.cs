@@ -61,7 +61,7 @@ namespace CountyCalls.Callouts
 
                 if (i > 10)
                 {
-                    dlSystem.SendErrorMsg(4);
+                    dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
                     int errline = new StackFrame(0).GetFileLineNumber();
                     string message = string.Format("Could not find a valid spawn point for Animal Hit callout");
                     SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
@@ -80,7 +80,7 @@ namespace CountyCalls.Callouts
 
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists() || !localRoadkill.Exists())
             {
-                dlSystem.SendErrorMsg(3);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
                 int errline = new StackFrame(0).GetFileLineNumber();
                 string message = string.Format("Could not verify existence of a common entity");
                 SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);

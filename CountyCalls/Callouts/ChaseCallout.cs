@@ -43,7 +43,7 @@ namespace CountyCalls.Callouts
 
             if (loopIndexer > 10)
             {
-                dlSystem.SendErrorMsg(4);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
                 int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string strMessage = "Could not find a valid spawn point for Stolen Sheriff callout";
                 torsaNex.SystemLibrary.SharedFuncs.torsaNexLogWarn(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
@@ -58,7 +58,7 @@ namespace CountyCalls.Callouts
 
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists())
             {
-                dlSystem.SendErrorMsg(3);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
                 int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string strMessage = "Could not verify existence of a common entity";
                 torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
@@ -138,7 +138,7 @@ namespace CountyCalls.Callouts
 
             if (!PlayerEndingCall)
             {
-                dlSystem.SendErrorMsg(1);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.ForceClosed);
                 int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string strMessage = "Call force closed without being commanded during Stolen Sheriff";
                 torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);

@@ -77,7 +77,7 @@ namespace CountyCalls.Callouts
 
             if (ValidDomesticSpawns.Count == 0)
             {
-                dlSystem.SendErrorMsg(4);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
                 SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Domestic Dispute", new StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
@@ -122,7 +122,7 @@ namespace CountyCalls.Callouts
             SetupCallout();
             if (!SharedVars.dlSuspect1.Exists())
             {
-                dlSystem.SendErrorMsg(3);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
                 SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
@@ -508,7 +508,7 @@ namespace CountyCalls.Callouts
                 }
                 else
                 {
-                    SharedFuncs.DisplayKeyAlert(3);
+                    SharedFuncs.DisplayKeyAlert((int)SharedEnums.KeyAlerts.ENTER);
                     dlSystem.BlockHelpMessages = true;
                     ShownDisplay = true;
                     if (((Game.IsKeyDown(ConfigManager.TalkKey) || Game.IsKeyDown(ConfigManager.TalkKey)) && (ConfigManager.TalkKey != Keys.End)) || (Game.IsControllerButtonDown(ConfigManager.ControllerTalkKeyMod)))
@@ -668,17 +668,17 @@ namespace CountyCalls.Callouts
             if (setInjury == 1)
             {
                 person.SetIsVisiblyInjured(true);
-                person.SetVisualInjuryType(1);
+                person.SetVisualInjuryType((int)SharedEnums.VisualInjury.EYE);
             }
             else if (setInjury == 2)
             {
                 person.SetIsVisiblyInjured(true);
-                person.SetVisualInjuryType(2);
+                person.SetVisualInjuryType((int)SharedEnums.VisualInjury.SCRATCH);
             }
             else if (setInjury == 3)
             {
                 person.SetIsVisiblyInjured(true);
-                person.SetVisualInjuryType(3);
+                person.SetVisualInjuryType((int)SharedEnums.VisualInjury.NOSE);
             }
             else
             {

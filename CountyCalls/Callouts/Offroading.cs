@@ -99,7 +99,7 @@ namespace CountyCalls.Callouts
 
             if (!foundSpawn)
             {
-                dlSystem.SendErrorMsg(4);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
                 SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Illegal Offroading", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
@@ -118,7 +118,7 @@ namespace CountyCalls.Callouts
 
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists())
             {
-                dlSystem.SendErrorMsg(3);
+                dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
                 SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }

@@ -50,7 +50,7 @@ namespace CountyCalls.Callouts
             }
             if (ValidDisputeSpawns.Count == 0)
             {
-                SendErrorMsg(4);
+                SendErrorMsg((int)dlErrorTypes.Location);
                 int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String mssg = "Could not find a valid spawn point for Public Dispute";
                 torsaNexLogWarn(SoldeToPlugins.CountyCallouts, mssg, line1);
@@ -64,7 +64,7 @@ namespace CountyCalls.Callouts
             SpawnDisputeSuspects();
             if (!dlSuspect1.Exists())
             {
-                SendErrorMsg(3);
+                SendErrorMsg((int)dlErrorTypes.Entities);
                 int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 String mssg = "Could not verify existence of a common entity";
                 torsaNexLogError(SoldeToPlugins.CountyCallouts, mssg, line1);
@@ -209,15 +209,15 @@ namespace CountyCalls.Callouts
 				int sInjury;
 				if (rndGang1 == 1)
 				{
-					sInjury = 1;
+					sInjury = (int)SharedEnums.VisualInjury.EYE;
 				}
 				else if (rndGang1 == 2)
 				{
-					sInjury = 2;
+					sInjury = (int)SharedEnums.VisualInjury.SCRATCH;
 				}
 				else if (rndGang1 == 3)
 				{
-					sInjury = 3;
+					sInjury = (int)SharedEnums.VisualInjury.NOSE;
 				}
 				else
 				{
@@ -227,15 +227,15 @@ namespace CountyCalls.Callouts
 				int dInjury;
 				if (rndGang2 == 1)
 				{
-					dInjury = 1;
+					dInjury = (int)SharedEnums.VisualInjury.EYE;
 				}
 				else if (rndGang2 == 2)
 				{
-					dInjury = 2;
+					dInjury = (int)SharedEnums.VisualInjury.SCRATCH;
 				}
 				else if (rndGang2 == 3)
 				{
-					dInjury = 3;
+					dInjury = (int)SharedEnums.VisualInjury.NOSE;
 				}
 				else
 				{
@@ -272,21 +272,21 @@ namespace CountyCalls.Callouts
 					int sAtt;
 					if (rnd == 1)
 					{
-						sAtt = 2;
+						sAtt = (int)SharedEnums.Attitude.SUSPICIOUS;
 					}
 					else
 					{
-						sAtt = 3;
+						sAtt = (int)SharedEnums.Attitude.HONEST;
 					}
 					dlSuspect1.SetAttitude(sAtt);
 					rnd = Rnd.Next(1, 3);
 					if (rnd == 1)
 					{
-						sAtt = 2;
+						sAtt = (int)SharedEnums.Attitude.SUSPICIOUS;
 					}
 					else
 					{
-						sAtt = 3;
+						sAtt = (int)SharedEnums.Attitude.HONEST;
 					}
 					dlSuspect2.SetAttitude(sAtt);
 				}

@@ -53,7 +53,7 @@ namespace CountyCalls.Callouts
                 
             if (ValidUnstableSpawns.Count == 0)
             {
-                SendErrorMsg(4);
+                SendErrorMsg((int)dlErrorTypes.Location);
                 int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string errormsg = "Could not find a valid spawn point for Unstable Subject";
                 torsaNexLogWarn(SoldeToPlugins.CountyCallouts, errormsg, ln);
@@ -69,7 +69,7 @@ namespace CountyCalls.Callouts
 
             if(!dlSuspect1.Exists())
             {
-                SendErrorMsg(3);
+                SendErrorMsg((int)dlErrorTypes.Entities);
                 int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
                 string errormsg = "Could not verify existence of a common entity";
                 torsaNexLogError(SoldeToPlugins.CountyCallouts, errormsg, ln);

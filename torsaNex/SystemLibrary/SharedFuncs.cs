@@ -17,7 +17,7 @@ namespace torsaNex.SystemLibrary
     {
         private const int RADIO_ANIMATION_DURATION_MS = 3500; // 3.5 seconds for end call radio animation
 
-        private const AnimationFlags CancelableAnimationFlag = (AnimationFlags)128;
+        internal const AnimationFlags CancelableAnimationFlag = (AnimationFlags)128;
 
         public static bool IsLSPDFRPluginRunning(string Plugin, Version minversion = null)
         {
@@ -322,15 +322,15 @@ namespace torsaNex.SystemLibrary
 
             if (number <= 40)
             {
-                random.SetAttitude(3);
+                random.SetAttitude((int)SharedEnums.Attitude.HONEST);
 
             } else if (number <= 80)
             {
-                random.SetAttitude(2);
+                random.SetAttitude((int)SharedEnums.Attitude.SUSPICIOUS);
             }
             else
             {
-                random.SetAttitude(1);
+                random.SetAttitude((int)SharedEnums.Attitude.STATEMENT);
             }
 
             return random;
@@ -356,48 +356,48 @@ namespace torsaNex.SystemLibrary
             {
                 if (number <= 70)
                 {
-                    random.SetAttitude(3);
+                    random.SetAttitude((int)SharedEnums.Attitude.HONEST);
 
                 }
                 else if (number <= 90)
                 {
-                    random.SetAttitude(2);
+                    random.SetAttitude((int)SharedEnums.Attitude.SUSPICIOUS);
                 }
                 else
                 {
-                    random.SetAttitude(1);     
+                    random.SetAttitude((int)SharedEnums.Attitude.STATEMENT);     
                 }
             }
             else if (dangerlevel >= 4)
             {
                 if (number <= 40)
                 {
-                    random.SetAttitude(3);
+                    random.SetAttitude((int)SharedEnums.Attitude.HONEST);
 
                 }
                 else if (number <= 80)
                 {
-                    random.SetAttitude(2);
+                    random.SetAttitude((int)SharedEnums.Attitude.SUSPICIOUS);
                 }
                 else
                 {
-                    random.SetAttitude(1);
+                    random.SetAttitude((int)SharedEnums.Attitude.STATEMENT);
                 }
             }
             else 
             {
                 if (number <= 20)
                 {
-                    random.SetAttitude(3);
+                    random.SetAttitude((int)SharedEnums.Attitude.HONEST);
 
                 }
                 else if (number <= 60)
                 {
-                    random.SetAttitude(2);
+                    random.SetAttitude((int)SharedEnums.Attitude.SUSPICIOUS);
                 }
                 else
                 {
-                    random.SetAttitude(1);
+                    random.SetAttitude((int)SharedEnums.Attitude.STATEMENT);
                 }
             }
             
