@@ -153,8 +153,7 @@ namespace CountyCalls
                             if (float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading) &&
                                 int.TryParse(spawnValues[4], out interiorID))
                             {
-                                Tuple<Vector3, float, int> tempTuple = new Tuple<Vector3, float, int>(spawnPos, heading, interiorID);
-                                retSpawns.Add(tempTuple);
+                                retSpawns.Add(new Tuple<Vector3, float, int>(spawnPos, heading, interiorID));
 
                                 spawnAmount++;
                             }
@@ -285,8 +284,7 @@ namespace CountyCalls
                             float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ) &&
                             float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
                         {
-                            Tuple<Vector3, float> tempTuple = new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading);
-                            retSpawns.Add(tempTuple);
+                            retSpawns.Add(new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading));
 
                             spawnAmount++;
                         }
@@ -461,8 +459,7 @@ namespace CountyCalls
                             float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ) &&
                             float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
                         {
-                            Tuple<Vector3, float> tempTuple = new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading);
-                            retSpawns.Add(tempTuple);
+                            retSpawns.Add(new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading));
 
                             spawnAmount++;
                         }
@@ -565,8 +562,7 @@ namespace CountyCalls
                             float.TryParse(spawnValues[2].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out posZ) &&
                             float.TryParse(spawnValues[3].TrimEnd('f'), NumberStyles.Float, CultureInfo.InvariantCulture, out heading))
                         {
-                            Tuple<Vector3, float> tempTuple = new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading);
-                            retSpawns.Add(tempTuple);
+                            retSpawns.Add(new Tuple<Vector3, float>(new Vector3(posX, posY, posZ), heading));
 
                             spawnAmount++;
                         }

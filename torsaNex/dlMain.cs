@@ -815,10 +815,7 @@ namespace torsaNex
 
         public static void SendDispatchMessage(string msg)
         {
-            string msgtosend = "~y~[Dispatch]: ~w~";
-            msgtosend += msg;
-
-            Game.DisplayNotification(msgtosend);
+            Game.DisplayNotification("~y~[Dispatch]: ~w~" + msg);
         }
 
         internal static void QuickTimer()
@@ -1428,10 +1425,7 @@ namespace torsaNex
 
                             ped.MovementAnimationSet = fuckup;
 
-                            TaskStatus taskStatus;
-                            taskStatus = ped.Tasks.CurrentTaskStatus;
-
-                            if (taskStatus != TaskStatus.InProgress)
+                            if (ped.Tasks.CurrentTaskStatus != TaskStatus.InProgress)
                             {
                                 if (ped.IsOnFoot && !Functions.IsPedStoppedByPlayer(ped))
                                 {

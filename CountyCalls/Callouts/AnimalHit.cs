@@ -62,9 +62,7 @@ namespace CountyCalls.Callouts
                 if (i > 10)
                 {
                     dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
-                    int errline = new StackFrame(0).GetFileLineNumber();
-                    string message = string.Format("Could not find a valid spawn point for Animal Hit callout");
-                    SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
+                    SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Animal Hit callout", new StackFrame(0).GetFileLineNumber());
                     PlayerEndingCall = true;
                     return false;
                 }
@@ -81,9 +79,7 @@ namespace CountyCalls.Callouts
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists() || !localRoadkill.Exists())
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                int errline = new StackFrame(0).GetFileLineNumber();
-                string message = string.Format("Could not verify existence of a common entity");
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new StackFrame(0).GetFileLineNumber());
                 return false;
             }
             else
@@ -204,9 +200,7 @@ namespace CountyCalls.Callouts
             GameFiber.Wait(2500);
             if (PlayerEndingCall == false)
             {
-                int errline = new StackFrame(0).GetFileLineNumber();
-                string message = string.Format("Call force closed without being commanded during Animal Hit");
-                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, message, errline);
+                SharedFuncs.torsaNexLogError(SharedFuncs.SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Animal Hit", new StackFrame(0).GetFileLineNumber());
             }
 
             SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;

@@ -44,9 +44,7 @@ namespace CountyCalls.Callouts
             if (loopIndexer > 10)
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
-                int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                string strMessage = "Could not find a valid spawn point for Stolen Sheriff callout";
-                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogWarn(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
+                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogWarn(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Stolen Sheriff callout", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -59,9 +57,7 @@ namespace CountyCalls.Callouts
             if (!SharedVars.dlSuspect1.Exists() || !localVeh.Exists())
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Entities);
-                int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                string strMessage = "Could not verify existence of a common entity";
-                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
+                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
 
@@ -139,9 +135,7 @@ namespace CountyCalls.Callouts
             if (!PlayerEndingCall)
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.ForceClosed);
-                int currentLine = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                string strMessage = "Call force closed without being commanded during Stolen Sheriff";
-                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, strMessage, currentLine);
+                torsaNex.SystemLibrary.SharedFuncs.torsaNexLogError(torsaNex.SystemLibrary.SharedFuncs.SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Stolen Sheriff", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
             }
 
             SharedVars.CurrentdlCalloutRunning = SharedVars.dlCallouts.NONE;

@@ -62,9 +62,7 @@ namespace CountyCalls.Callouts
             if (ValidMethLabLocations.Count == 0)
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
-                int thisLineNumber = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                String warnMessage = "Could not find a valid spawn point for Meth Lab Explosion (A)";
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, warnMessage, thisLineNumber);
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Meth Lab Explosion (A)", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -80,9 +78,7 @@ namespace CountyCalls.Callouts
             if (MLabLocation < 1)
             {
                 dlSystem.SendErrorMsg((int)dlSystem.dlErrorTypes.Location);
-                int thisLineNumber = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                String warnMessage = "Could not find a valid spawn point for Meth Lab Explosion (B)";
-                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, warnMessage, thisLineNumber);
+                SharedFuncs.torsaNexLogWarn(SharedFuncs.SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Meth Lab Explosion (B)", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -438,9 +434,7 @@ namespace CountyCalls.Callouts
             // did the player send a Code 4?
             if (!PlayerEndingCall)
             {
-                int thisLineNumber = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                String logMessage = "Call force closed without being commanded during Meth Lab Explosion";
-                torsaNexLogError(SoldeToPlugins.CountyCallouts, logMessage, thisLineNumber);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Meth Lab Explosion", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
             }
 
             // Clean up

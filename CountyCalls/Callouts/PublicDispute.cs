@@ -51,9 +51,7 @@ namespace CountyCalls.Callouts
             if (ValidDisputeSpawns.Count == 0)
             {
                 SendErrorMsg((int)dlErrorTypes.Location);
-                int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                String mssg = "Could not find a valid spawn point for Public Dispute";
-                torsaNexLogWarn(SoldeToPlugins.CountyCallouts, mssg, line1);
+                torsaNexLogWarn(SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Public Dispute", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;
             }
@@ -65,9 +63,7 @@ namespace CountyCalls.Callouts
             if (!dlSuspect1.Exists())
             {
                 SendErrorMsg((int)dlErrorTypes.Entities);
-                int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                String mssg = "Could not verify existence of a common entity";
-                torsaNexLogError(SoldeToPlugins.CountyCallouts, mssg, line1);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
             ShowCalloutAreaBlipBeforeAccepting(localSpawn1, 30f);
@@ -369,9 +365,7 @@ namespace CountyCalls.Callouts
 			GameFiber.Wait(2500);
 			if (!PlayerEndingCall)
 			{
-				int line1 = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-				String mssg = "Call force closed without being commanded during Public Dispute";
-				torsaNexLogError(SoldeToPlugins.CountyCallouts, mssg, line1);
+				torsaNexLogError(SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Public Dispute", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
 			}
 			CurrentdlCalloutRunning = dlCallouts.NONE;
 			IsRunningCallout = false;

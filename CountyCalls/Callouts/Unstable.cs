@@ -54,9 +54,7 @@ namespace CountyCalls.Callouts
             if (ValidUnstableSpawns.Count == 0)
             {
                 SendErrorMsg((int)dlErrorTypes.Location);
-                int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                string errormsg = "Could not find a valid spawn point for Unstable Subject";
-                torsaNexLogWarn(SoldeToPlugins.CountyCallouts, errormsg, ln);
+                torsaNexLogWarn(SoldeToPlugins.CountyCallouts, "Could not find a valid spawn point for Unstable Subject", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 PlayerEndingCall = true;
                 return false;    
             }
@@ -70,9 +68,7 @@ namespace CountyCalls.Callouts
             if(!dlSuspect1.Exists())
             {
                 SendErrorMsg((int)dlErrorTypes.Entities);
-                int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                string errormsg = "Could not verify existence of a common entity";
-                torsaNexLogError(SoldeToPlugins.CountyCallouts, errormsg, ln);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, "Could not verify existence of a common entity", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
                 return false;
             }
                 
@@ -342,9 +338,7 @@ namespace CountyCalls.Callouts
             GameFiber.Wait(2500);
             if (PlayerEndingCall == false)
             {
-                int ln = new System.Diagnostics.StackFrame(0).GetFileLineNumber();
-                string errormsg = "Call force closed without being commanded during Unstable Subject";
-                torsaNexLogError(SoldeToPlugins.CountyCallouts, errormsg, ln);
+                torsaNexLogError(SoldeToPlugins.CountyCallouts, "Call force closed without being commanded during Unstable Subject", new System.Diagnostics.StackFrame(0).GetFileLineNumber());
             }
             ResetAllCallRelatedGlobalVars();
             Game.LogTrivial("DONE Resetting all the global vars. Delay 2.5 secs...");

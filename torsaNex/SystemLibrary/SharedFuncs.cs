@@ -21,8 +21,7 @@ namespace torsaNex.SystemLibrary
 
         public static bool IsLSPDFRPluginRunning(string Plugin, Version minversion = null)
         {
-            Assembly[] b = Functions.GetAllUserPlugins();
-            foreach (Assembly a in b)
+            foreach (Assembly a in Functions.GetAllUserPlugins())
             {
                 AssemblyName an = a.GetName();
                 if (an.Name.ToLower() == Plugin.ToLower())
@@ -210,7 +209,6 @@ namespace torsaNex.SystemLibrary
         
         public static Vehicle CreatePoliceCar(Vector3 position, LEOTypes department)
         {
-            Vehicle veh;
             int num = SharedVars.rnd.Next(1, 4);
 
             Rage.Model modelToUse;
@@ -245,8 +243,7 @@ namespace torsaNex.SystemLibrary
 
             if (modelToUse.IsInCdImage && modelToUse.IsValid)
             {
-                veh = new Rage.Vehicle(modelToUse, position, 0);
-                return veh;
+                return new Rage.Vehicle(modelToUse, position, 0);
             }
             else
             {
@@ -642,9 +639,7 @@ namespace torsaNex.SystemLibrary
 
             if (person.GetAttachedBlip())
             {
-                Blip bl = person.GetAttachedBlip();
-
-                bl.Delete();
+                person.GetAttachedBlip().Delete();
             }
         }
 
@@ -658,9 +653,7 @@ namespace torsaNex.SystemLibrary
 
             if (person.GetAttachedBlip())
             {
-                Blip bl = person.GetAttachedBlip();
-
-                bl.Delete();
+                person.GetAttachedBlip().Delete();
             }
 
             person.Dismiss();
