@@ -837,16 +837,16 @@ namespace torsaNex
 
                         if (ped.IsOnFoot)
                         {
-                            var cooldown1 = ped.GetFaceCooldown();
-                            if (cooldown1 > 0)
+                            var faceCooldown = ped.GetFaceCooldown();
+                            if (faceCooldown > 0)
                             {
-                                ped.SetFaceCooldown(cooldown1 - 100);
+                                ped.SetFaceCooldown(faceCooldown - 100);
                             }
 
-                            var cooldown2 = ped.GetShoutCooldown();
-                            if (cooldown2 > 0)
+                            var shoutCooldown = ped.GetShoutCooldown();
+                            if (shoutCooldown > 0)
                             {
-                                ped.SetShoutCooldown(cooldown2 - 100);
+                                ped.SetShoutCooldown(shoutCooldown - 100);
                             }
                         }
                     }
@@ -1071,9 +1071,9 @@ namespace torsaNex
                     // Write spawn debug
                     if (Game.IsKeyDown(System.Windows.Forms.Keys.NumPad7) && SharedVars.AddSpawnsEnabled)
                     {
-                        Vector3 postion = Game.LocalPlayer.Character.Position;
+                        Vector3 position = Game.LocalPlayer.Character.Position;
                         float heading = Game.LocalPlayer.Character.Heading;
-                        string spawn = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", postion.X, postion.Y, postion.Z, heading);
+                        string spawn = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", position.X, position.Y, position.Z, heading);
 
                         var f = @"Plugins/LSPDFR/CalloutTools/Spawns.txt";
                         Directory.CreateDirectory(Path.GetDirectoryName(f));
@@ -1420,10 +1420,10 @@ namespace torsaNex
                         if (ped.IsPedDrunk())
                         {
                             // Applies the drunk walk to the ped
-                            AnimationSet fuckup = new AnimationSet("move_m@drunk@verydrunk");
-                            fuckup.LoadAndWait();
+                            AnimationSet drunkWalk = new AnimationSet("move_m@drunk@verydrunk");
+                            drunkWalk.LoadAndWait();
 
-                            ped.MovementAnimationSet = fuckup;
+                            ped.MovementAnimationSet = drunkWalk;
 
                             if (ped.Tasks.CurrentTaskStatus != TaskStatus.InProgress)
                             {

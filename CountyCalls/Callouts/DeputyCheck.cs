@@ -587,8 +587,8 @@ namespace CountyCalls.Callouts
                     GameFiber.Wait(1000);
 
                     //Deputy faces the player
-                    float heading22 = ExtensionMethods.CalculateHeadingTowardsPosition(SharedVars.dlBackup1.Position, Game.LocalPlayer.Character.Position);
-                    SharedVars.dlBackup1.Tasks.AchieveHeading(heading22);
+                    float headingToPlayer = ExtensionMethods.CalculateHeadingTowardsPosition(SharedVars.dlBackup1.Position, Game.LocalPlayer.Character.Position);
+                    SharedVars.dlBackup1.Tasks.AchieveHeading(headingToPlayer);
 
                     CanPlayerTalk = true;
                 }
@@ -645,8 +645,8 @@ namespace CountyCalls.Callouts
                     if (Game.IsKeyDownRightNow(ConfigManager.TalkKey) || Game.IsControllerButtonDownRightNow(ConfigManager.ControllerTalkKey))
                     {
 
-                        float heading23 = ExtensionMethods.CalculateHeadingTowardsPosition(Game.LocalPlayer.Character.Position, SharedVars.dlBackup1.Position);
-                        Game.LocalPlayer.Character.Tasks.AchieveHeading(heading23).WaitForCompletion(1500);
+                        float headingToDeputy = ExtensionMethods.CalculateHeadingTowardsPosition(Game.LocalPlayer.Character.Position, SharedVars.dlBackup1.Position);
+                        Game.LocalPlayer.Character.Tasks.AchieveHeading(headingToDeputy).WaitForCompletion(1500);
 
                         GameFiber.Wait(1500);
 

@@ -201,17 +201,17 @@ namespace CountyCalls.Callouts
 			{
 				CanEndCall = true;
 				Random Rnd = new Random();
-				int rndGang1 = Rnd.Next(1, 4);
+				int rndInjury1 = Rnd.Next(1, 4);
 				int sInjury;
-				if (rndGang1 == 1)
+				if (rndInjury1 == 1)
 				{
 					sInjury = (int)SharedEnums.VisualInjury.EYE;
 				}
-				else if (rndGang1 == 2)
+				else if (rndInjury1 == 2)
 				{
 					sInjury = (int)SharedEnums.VisualInjury.SCRATCH;
 				}
-				else if (rndGang1 == 3)
+				else if (rndInjury1 == 3)
 				{
 					sInjury = (int)SharedEnums.VisualInjury.NOSE;
 				}
@@ -219,17 +219,17 @@ namespace CountyCalls.Callouts
 				{
 					sInjury = 0;
 				}
-				int rndGang2 = Rnd.Next(1, 4);
+				int rndInjury2 = Rnd.Next(1, 4);
 				int dInjury;
-				if (rndGang2 == 1)
+				if (rndInjury2 == 1)
 				{
 					dInjury = (int)SharedEnums.VisualInjury.EYE;
 				}
-				else if (rndGang2 == 2)
+				else if (rndInjury2 == 2)
 				{
 					dInjury = (int)SharedEnums.VisualInjury.SCRATCH;
 				}
-				else if (rndGang2 == 3)
+				else if (rndInjury2 == 3)
 				{
 					dInjury = (int)SharedEnums.VisualInjury.NOSE;
 				}
