@@ -13,7 +13,6 @@ namespace CountyCalls.Callouts
     using static torsaNex.SystemLibrary.ConfigManager;
     using static torsaNex.SystemLibrary.SharedVars;
     using static torsaNex.dlSystem;
-    using torsaNex.SystemLibrary;
     using static torsaNex.SystemLibrary.SharedVars.dlCallouts;
     using static CountyCalls.CommonVars.CommonVariables;
 
