@@ -11,7 +11,7 @@ namespace CountyCalls.Tests
     {
         public CalloutTests(GameFixture fixture) : base(fixture) { }
 
-        // Job 3: the driver gets out when the player arrives; the end-call key closes the call.
+        // The driver gets out when the player arrives; the end-call key closes the call.
         [Fact]
         public void AnimalHitEndsWithTheEndCallKey()
         {
@@ -25,7 +25,7 @@ namespace CountyCalls.Tests
             AssertEnded("AnimalHit");
         }
 
-        // Job 4: the stolen unit flees into a pursuit once in sight; arresting the driver ends the pursuit and the call.
+        // The stolen unit flees into a pursuit once in sight; arresting the driver ends the pursuit and the call.
         [Fact]
         public void ChaseCalloutEndsWhenThePursuitEnds()
         {
@@ -39,7 +39,7 @@ namespace CountyCalls.Tests
             AssertEnded("ChaseCallout");
         }
 
-        // Job 5: at the deputy, whatever happened: a shooter flees (arrested), the deputy arrests his suspect himself,
+        // At the deputy, whatever happened: a shooter flees (arrested), the deputy arrests his suspect himself,
         // or (asleep / done) the end-call key closes the call.
         [Fact]
         public void DeputyCheckEndsAtTheDeputy()
@@ -54,7 +54,7 @@ namespace CountyCalls.Tests
             Assert.False(SharedVars.dlBlip_LEO1.Exists());
         }
 
-        // Job 6: on scene outside the residence the end-call key closes the call and lets the residents go.
+        // On scene outside the residence the end-call key closes the call and lets the residents go.
         [Fact]
         public void DomesticEndsWithTheEndCallKeyOutside()
         {
@@ -66,7 +66,7 @@ namespace CountyCalls.Tests
             Assert.All(residents.Where(p => p.Exists()), p => Assert.False(p.IsPersistent));
         }
 
-        // Job 7: at the lab the two armed suspects flee into a pursuit; arresting both ends it.
+        // At the lab the two armed suspects flee into a pursuit; arresting both ends it.
         [Fact]
         public void MethLabEndsWhenBothSuspectsAreArrested()
         {
@@ -82,7 +82,7 @@ namespace CountyCalls.Tests
             AssertEnded("MethLab");
         }
 
-        // Job 8: the off-roader is described by dispatch once in sight; then either it flees (arrested: pursuit over,
+        // The off-roader is described by dispatch once in sight; then either it flees (arrested: pursuit over,
         // Code 4) or the player's traffic stop, once over, closes the call (this path sends no Code 4).
         [Fact]
         public void OffroadingEndsAfterTheTrafficStopOrPursuit()
@@ -108,7 +108,7 @@ namespace CountyCalls.Tests
             Assert.False(SharedVars.dlBlip_Sus1.Exists());
         }
 
-        // Job 9: near the dispute both parties get blips; on scene the end-call key closes the call and lets them go.
+        // Near the dispute both parties get blips; on scene the end-call key closes the call and lets them go.
         [Fact]
         public void PublicDisputeEndsWithTheEndCallKeyOnScene()
         {
@@ -123,7 +123,7 @@ namespace CountyCalls.Tests
             Assert.All(parties, p => Assert.False(p.IsPersistent));
         }
 
-        // Job 10: close to the individual: a runner is arrested (pursuit over), an armed attacker is killed,
+        // Close to the individual: a runner is arrested (pursuit over), an armed attacker is killed,
         // and with the calm ones the end-call key closes the call.
         [Fact]
         public void UnstableEndsByKeyArrestOrDeath()
@@ -138,7 +138,7 @@ namespace CountyCalls.Tests
             AssertEnded("Unstable");
         }
 
-        // Jobs 3-10, declined: each callout's own OnCalloutNotAccepted leaves no blip, vehicle or kept ped behind.
+        // Declined: each callout's own OnCalloutNotAccepted leaves no blip, vehicle or kept ped behind.
         [Theory]
         [InlineData("AnimalHit")]
         [InlineData("ChaseCallout")]

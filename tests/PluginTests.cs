@@ -12,7 +12,7 @@ namespace CountyCalls.Tests
     {
         public PluginTests(GameFixture fixture) : base(fixture) { }
 
-        // Job 1: LSPDFR loads County Callouts, and the version check answers for the same, an older and a newer LSPDFR.
+        // LSPDFR loads County Callouts, and the version check answers for the same, an older and a newer LSPDFR.
         [Fact]
         public void LoadingLogsStartAndChecksTheLspdfrVersion()
         {
@@ -31,7 +31,7 @@ namespace CountyCalls.Tests
             finally { Functions.SetVersion(new Version("0.4.9")); }
         }
 
-        // Job 2: on duty, the settings and spawn files are read (made when missing), the callouts registered, torsaNex
+        // On duty, the settings and spawn files are read (made when missing), the callouts registered, torsaNex
         // started; on duty again after off duty, all but torsaNex's start again.
         [Fact]
         public void GoingOnDutyReadsFilesRegistersCalloutsAndStartsTorsaNex()

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace CountyCalls.Tests
 {
-    // The rules jobs 2 and 11-17 rest on: spawn files, outcome odds, suspect attitudes, department models, answers,
+    // The rules the calls and systems rest on: spawn files, outcome odds, suspect attitudes, department models, answers,
     // chance balancing, the reset after a call, headings, and the settings' error path.
     public class RuleTests : GameTest
     {

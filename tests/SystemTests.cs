@@ -13,12 +13,12 @@ using Xunit;
 
 namespace CountyCalls.Tests
 {
-    // Jobs 11-17: torsaNex's systems as the player meets them during County Callouts' calls.
+    // The systems of torsaNex as the player meets them during County Callouts' calls.
     public class SystemTests : GameTest
     {
         public SystemTests(GameFixture fixture) : base(fixture) { }
 
-        // Job 11: the talk key stops the callout's suspect and opens the menu, also with the dead animal nearer the player;
+        // The talk key stops the callout's suspect and opens the menu, also with the dead animal nearer the player;
         // each question shows the question and the answer for the suspect's attitude in this callout; visual inspection
         // shows the injury.
         [Fact]
@@ -78,7 +78,7 @@ namespace CountyCalls.Tests
             Assert.Equal(new[] { "1853.3, 3686.6, 34.3, 90", "1853.3, 3686.6, 34.3, 90" }, File.ReadAllLines("Plugins/LSPDFR/CalloutTools/Spawns.txt"));
         }
 
-        // Job 12: the shout key does nothing to a callout ped 40 m away; at 15 m it stops it, also past a dead ped
+        // The shout key does nothing to a callout ped 40 m away; at 15 m it stops it, also past a dead ped
         // nearer the player, or a hostile one may instead flee into a pursuit (Unstable) or fight the player.
         [Fact]
         public void ShoutKeyStopsCalloutPedsWithinThirtyMetres()
@@ -101,7 +101,7 @@ namespace CountyCalls.Tests
             else Assert.True(stopped);
         }
 
-        // Job 13: a callout backup officer walks up to the player past a dead ped beside him, stands by him, runs after
+        // A callout backup officer walks up to the player past a dead ped beside him, stands by him, runs after
         // him, and stays put while the player drives.
         [Fact]
         public void BackupOfficerFollowsThePlayerOnFoot()
@@ -123,7 +123,7 @@ namespace CountyCalls.Tests
             Assert.InRange(cop.DistanceTo(Player), 45f, 60f);
         }
 
-        // Job 14: once AnimalHit has been offered as often as its chance, the next AnimalHit is stopped and another
+        // Once AnimalHit has been offered as often as its chance, the next AnimalHit is stopped and another
         // callout is started instead.
         [Fact]
         public void CalloutCalledMoreThanItsChanceIsReplacedByAnother()
@@ -146,7 +146,7 @@ namespace CountyCalls.Tests
             Assert.NotEqual("AnimalHit", Functions.GetCalloutName(Functions.GetCurrentCallout()));
         }
 
-        // Job 15: the end-call timer bar is drawn during the five callouts the player ends with the key, not the others.
+        // The end-call timer bar is drawn during the five callouts the player ends with the key, not the others.
         [Fact]
         public void EndCallTimerBarIsShownDuringCalloutsEndedByKey()
         {
@@ -163,7 +163,7 @@ namespace CountyCalls.Tests
             Assert.Equal(new[] { "AnimalHit", "Domestic", "MethLab", "PublicDispute", "Unstable" }, withBar);
         }
 
-        // Job 16: settings written to the INI files take effect once read again (as going on duty does): keys, call
+        // Settings written to the INI files take effect once read again (as going on duty does): keys, call
         // distances, outcome odds, department vehicle and ped models.
         [Fact]
         public void CustomisedSettingsTakeEffect()
@@ -208,7 +208,7 @@ namespace CountyCalls.Tests
             }
         }
 
-        // Job 17: a Domestic call that ends uncommanded while the player is inside the residence leaves a warning, and
+        // A Domestic call that ends uncommanded while the player is inside the residence leaves a warning, and
         // at the entry the talk key takes the player out and clears it; on the next call the talk prompt shows again.
         // Only some start locations have a door: retried.
         [Fact]
